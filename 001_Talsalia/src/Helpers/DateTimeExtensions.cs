@@ -1,0 +1,11 @@
+using System;
+
+namespace Talsalia.Helpers {
+    public static class DateTimeExtensions {
+        public static DateTime StartOfWeek(this DateTime dt, DayOfWeek startOfWeek) {
+            // Adding 7 keeps the value non-negative: a Sunday with a Monday start gives 6.
+            int diff = (7 + (dt.DayOfWeek - startOfWeek)) % 7;
+            return dt.AddDays(-1 * diff).Date;
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace Talsalia.Messages
+{
+    /// <summary>
+    /// Carries no data. Its arrival is the whole signal.
+    /// </summary>
+    public class InitMapFinishedMessage
+    {
+        public InitMapFinishedMessage()
+        {
+        }
+    }
+}

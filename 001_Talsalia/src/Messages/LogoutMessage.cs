@@ -1,0 +1,12 @@
+namespace Talsalia.Messages
+{
+    /// <summary>
+    /// Carries no data. Receiving this type is the whole signal.
+    /// </summary>
+    public class LogoutMessage
+    {
+        public LogoutMessage()
+        {
+        }
+    }
+}

@@ -1,0 +1,24 @@
+using Talsalia.Api;
+using Talsalia.Helper;
+using Talsalia.Model;
+using Talsalia.Resource;
+using Talsalia.View.Base;
+using Talsalia.ViewModel;
+using Talsalia.ViewModel.Event;
+using Plugin.ExternalMaps;
+using Plugin.ExternalMaps.Abstractions;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Talsalia.View
+{
+    public partial class BookingDetailsPage : BindableContentPage
+    {
+        public BookingDetailsPage()
+        {
+            this.InitializeComponent();
+            // The caption shows on the back button of pages pushed above this one, not this page.
+            NavigationPage.SetBackButtonTitle(this, TalsaliaResources.BackButtonText);
+        }
+    }
+}
