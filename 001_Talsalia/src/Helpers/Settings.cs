@@ -27,6 +27,8 @@ namespace Talsalia.Helpers
         private const string _messengerUrl = "http://m.me/exampleapp";
 
         private const string _googleMapsWebApiKey = "YOUR_GOOGLE_MAPS_API_KEY";
+        private const string _googleMapsApiUrl = "https://maps.googleapis.com/";
+        private const string _facebookGraphUrl = "https://graph.facebook.com/";
 
         private const string _androidPackageId = "com.example.androidclient";
         private const string _iosAppleId = "YOUR_IOS_APPLE_ID";
@@ -81,7 +83,7 @@ namespace Talsalia.Helpers
         public static class OAuthSettings
         {
             public static System.Uri AuthorizationEndpoint = new System.Uri("https://www.facebook.com/v2.9/dialog/oauth");
-            public static System.Uri ApiEndpoint = new System.Uri("https://graph.facebook.com/me");
+            public static System.Uri ApiEndpoint = new System.Uri(FacebookGraphUrl + "me");
             public static System.Uri RedirectionEndpoint = new System.Uri(string.Format("fb{0}://authorize", Settings.FacebookAppId));
         }
 
@@ -111,6 +113,14 @@ namespace Talsalia.Helpers
 
         private const string LastPushNotificationIdKey = "LastPushNotificationId_live";
         private static readonly int LastPushNotificationIdDefault = 0;
+
+        /// <summary>
+        /// The server and the outside web APIs are stored settings whose defaults are the
+        /// constants above, so a run can point the app at another host.
+        /// </summary>
+        private const string ServerUrlKey = "ServerUrl_live";
+        private const string GoogleMapsApiUrlKey = "GoogleMapsApiUrl_live";
+        private const string FacebookGraphUrlKey = "FacebookGraphUrl_live";
         #endregion
 
         public static string UserId
@@ -236,10 +246,20 @@ namespace Talsalia.Helpers
 
         public static string ServerUrl
         {
-            get
-            {
-                return _serverUrl;
-            }
+            get { return AppSettings.GetValueOrDefault(ServerUrlKey, _serverUrl); }
+            set { AppSettings.AddOrUpdateValue(ServerUrlKey, value); }
+        }
+
+        public static string GoogleMapsApiUrl
+        {
+            get { return AppSettings.GetValueOrDefault(GoogleMapsApiUrlKey, _googleMapsApiUrl); }
+            set { AppSettings.AddOrUpdateValue(GoogleMapsApiUrlKey, value); }
+        }
+
+        public static string FacebookGraphUrl
+        {
+            get { return AppSettings.GetValueOrDefault(FacebookGraphUrlKey, _facebookGraphUrl); }
+            set { AppSettings.AddOrUpdateValue(FacebookGraphUrlKey, value); }
         }
 
         public static string AppleSignInAuthUrl
@@ -329,7 +349,7 @@ namespace Talsalia.Helpers
         {
             get
             {
-                return string.Format("{0}healthcheck/mobile", _serverUrl);
+                return string.Format("{0}healthcheck/mobile", ServerUrl);
             }
         }
 
@@ -337,7 +357,7 @@ namespace Talsalia.Helpers
         {
             get
             {
-                return string.Format("{0}mobile/terms", _serverUrl);
+                return string.Format("{0}mobile/terms", ServerUrl);
             }
         }
 
@@ -345,7 +365,7 @@ namespace Talsalia.Helpers
         {
             get
             {
-                return string.Format("{0}mobile/privacy", _serverUrl);
+                return string.Format("{0}mobile/privacy", ServerUrl);
             }
         }
 
@@ -353,7 +373,7 @@ namespace Talsalia.Helpers
         {
             get
             {
-                return string.Format("{0}mobile/latestTosAndPrivacyPolicy", _serverUrl);
+                return string.Format("{0}mobile/latestTosAndPrivacyPolicy", ServerUrl);
             }
         }
 
@@ -361,7 +381,7 @@ namespace Talsalia.Helpers
         {
             get
             {
-                return string.Format("{0}mobile/copyright", _serverUrl);
+                return string.Format("{0}mobile/copyright", ServerUrl);
             }
         }
 

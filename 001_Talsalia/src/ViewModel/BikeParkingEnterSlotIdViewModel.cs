@@ -149,8 +149,8 @@ namespace Talsalia.ViewModel
         {
             IsStart = true;
             ParkingLotId = parkingLotId;
-            // Company payment is prepaid; otherwise the driver is billed.
-            PaymentMode = companyPayment ? PaymentMode.PrePayment : PaymentMode.Billing;
+            // The company pays when it is chosen; otherwise the driver's bank card does.
+            PaymentMode = companyPayment ? PaymentMode.COMPANY : PaymentMode.BANK_CARD;
         }
 
         /// <summary>

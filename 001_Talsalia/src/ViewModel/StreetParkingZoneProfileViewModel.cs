@@ -588,7 +588,7 @@ namespace Talsalia.ViewModel
                             IsAutomaticRenewal,
                             IsAutomaticRenewalNextDay,
                             CurrentCar?.CarId,
-                            IsCostBearedByCompany ? PaymentMode.COMPANY : PaymentMode.PRIVATE,
+                            IsCostBearedByCompany ? PaymentMode.COMPANY : PaymentMode.BANK_CARD,
                             GetOngoingReminderMinutes(),
                             GetOngoingReminderDateTime());
 

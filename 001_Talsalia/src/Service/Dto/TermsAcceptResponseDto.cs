@@ -1,0 +1,6 @@
+namespace Talsalia.Service.Dto
+{
+    public class TermsAcceptResponseDto : BaseResponseDto
+    {
+    }
+}
