@@ -63,7 +63,6 @@ namespace Android.App
         public string DataPathPrefix { get; set; }
         public string[] DataPathPrefixes { get; set; }
         public bool AutoVerify { get; set; }
-        public int Priority { get; set; }
 
         static IEnumerable<string> Both(string one, string[] many) => (many ?? new string[0]).Concat(one == null ? new string[0] : new[] { one });
 
@@ -160,7 +159,13 @@ namespace Android.App
             return true;
         }
 
-        public void RunOnUiThread(Action action) => Phone.Current.Looper.Post(_ => action(), null);
+        public void RunOnUiThread(Action action)
+        {
+            if (Phone.Current.Looper.IsInvokeRequired)
+                Phone.Current.Looper.Post(_ => action(), null);
+            else
+                action();
+        }
     }
 
     [Flags]

@@ -56,5 +56,6 @@ namespace Java.Util
 
 namespace Java.Util.Concurrent
 {
+    // The head imports this namespace.
     public enum TimeUnit { Milliseconds, Seconds, Minutes, Hours, Days }
 }

@@ -64,6 +64,13 @@ namespace Android.StandIn
             }
         }
 
+        /// <summary>Counts as work, so the app gets QuietTime to start what the step began.</summary>
+        internal void Touch()
+        {
+            lock (gate)
+                lastWork = clock.Elapsed;
+        }
+
         public override void OperationStarted() => Interlocked.Increment(ref operations);
         public override void OperationCompleted() => Interlocked.Decrement(ref operations);
         public override SynchronizationContext CreateCopy() => this;
@@ -125,5 +132,35 @@ namespace Android.StandIn
                 operations = 0;
             }
         }
+    }
+
+    /// <summary>Counts the HttpClient requests in flight in this process, so a step waits for the app's calls.</summary>
+    sealed class HttpWatch : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
+    {
+        static int inFlight;
+
+        static HttpWatch() => DiagnosticListener.AllListeners.Subscribe(new HttpWatch());
+
+        /// <summary>Subscribes before the app makes its first request.</summary>
+        public static void Start() { }
+
+        public static int InFlight => Volatile.Read(ref inFlight);
+
+        public void OnNext(DiagnosticListener listener)
+        {
+            if (listener.Name == "HttpHandlerDiagnosticListener")
+                listener.Subscribe(this);
+        }
+
+        public void OnNext(KeyValuePair<string, object> e)
+        {
+            if (e.Key == "System.Net.Http.HttpRequestOut.Start")
+                Interlocked.Increment(ref inFlight);
+            else if (e.Key == "System.Net.Http.HttpRequestOut.Stop")
+                Interlocked.Decrement(ref inFlight);
+        }
+
+        public void OnError(Exception error) { }
+        public void OnCompleted() { }
     }
 }

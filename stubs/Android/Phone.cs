@@ -38,9 +38,9 @@ namespace Android.StandIn
     ///
     /// Tests use the same steps as methods: Tap("Login"), Type("E-mail", "a@b.c"), Done, Toggle, Pick,
     /// SetDate, SetTime, Answer, Back, Swipe, Submit, OpenLink, Push, NewToken, TapNotification,
-    /// PressNotificationButton, Sleep, Resume, Wait; or Do("tap Login"). Each step then runs the main
-    /// looper until the app is idle (no queued work, no animation, nothing posted for QuietTime and no
-    /// async void handler of this step still running; at most MaxWait). Screen is the page shown plus
+    /// PressNotificationButton, Sleep, Resume, Wait, Idle; or Do("tap Login"). Each step then runs the
+    /// main looper until the app is idle (no queued work, no animation, no HTTP request in flight,
+    /// nothing posted for QuietTime and no async void handler of this step still running; at most MaxWait). Screen is the page shown plus
     /// what the step brought (toasts, notifications, opened addresses, dialled numbers, crashes).
     /// WaitUntil(condition) pumps until the condition holds. Call a phone from one thread at a time.
     /// Special views: register Phone.Describers[typeof(MyMap)] = v => "map ...", or give the view a
@@ -76,6 +76,7 @@ namespace Android.StandIn
         public Phone()
         {
             Current = this;
+            HttpWatch.Start();
             Java.Util.Locale.Default = new Java.Util.Locale("en", "US");
             configuration.Locale = Java.Util.Locale.Default;
         }
@@ -422,6 +423,7 @@ notification [n] | press <n> <button> | launch | sleep | resume | wait <seconds>
                     Run(work);
                 stepOperations = Looper.Operations;
                 Run(find());
+                Looper.Touch();
                 Pump(MaxWait, null);
             }
             finally { Leave(); }
@@ -472,7 +474,7 @@ notification [n] | press <n> <button> | launch | sleep | resume | wait <seconds>
         bool IsIdle()
         {
             stepOperations = Math.Min(stepOperations, Looper.Operations);
-            if (Looper.HasWork || Looper.Ticker.Running || Looper.Quiet < QuietTime)
+            if (Looper.HasWork || Looper.Ticker.Running || Looper.Quiet < QuietTime || HttpWatch.InFlight > 0)
                 return false;
             if (Looper.Operations > stepOperations && dialogs.Count == 0)
                 return false;
