@@ -6,7 +6,7 @@ namespace Talsalia.Helpers {
     /// If value is today, the return string is "Today".
     /// If value is tomorrow return will be "Tomorrow", yesterday "Yesterday", else only date as string 
 	/// </summary>
-    public class DateToCustomStringConverter {
+    public static class DateToCustomStringConverter {
         /// <summary>
         /// Compares local calendar dates against DateTime.Now; any other date uses the current
         /// culture's short date pattern.
@@ -56,7 +56,7 @@ namespace Talsalia.Helpers {
         /// Empty for null, and for today when emptyIfDateIsToday is set; otherwise the culture's
         /// short date.
         /// </summary>
-        public static string DateTimeToDateString(DateTime? dateTime, bool emptyIfDateIsToday = true) {
+        public static string DateTimeToDateString(this DateTime? dateTime, bool emptyIfDateIsToday = true) {
             string output = string.Empty;
 
             var todayDate = DateTime.Now;
@@ -76,7 +76,7 @@ namespace Talsalia.Helpers {
         /// <summary>
         /// Null gives an empty string; otherwise the 24-hour time without seconds.
         /// </summary>
-        public static string DateTimeToTimeString(DateTime? dateTime) {
+        public static string DateTimeToTimeString(this DateTime? dateTime) {
             string output = string.Empty;
 
             if (dateTime.HasValue) {

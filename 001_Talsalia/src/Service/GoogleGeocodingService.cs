@@ -81,6 +81,20 @@ namespace Talsalia.Service
         }
 
         /// <summary>
+        /// The great-circle distance between two points in kilometres (haversine formula on a
+        /// sphere of the Earth's mean radius, 6371 km).
+        /// </summary>
+        public static double GetDistance(double latitude1, double longitude1, double latitude2, double longitude2)
+        {
+            const double earthRadiusKm = 6371.0;
+            double dLat = (latitude2 - latitude1) * Math.PI / 180.0;
+            double dLng = (longitude2 - longitude1) * Math.PI / 180.0;
+            double a = Math.Sin(dLat / 2) * Math.Sin(dLat / 2)
+                + Math.Cos(latitude1 * Math.PI / 180.0) * Math.Cos(latitude2 * Math.PI / 180.0) * Math.Sin(dLng / 2) * Math.Sin(dLng / 2);
+            return earthRadiusKm * 2 * Math.Atan2(Math.Sqrt(a), Math.Sqrt(1 - a));
+        }
+
+        /// <summary>
         /// The part of the geocoding answer that is read; its keys are snake_case.
         /// </summary>
         private class GeocodingResponse
