@@ -39,10 +39,12 @@ namespace Android.StandIn
     /// Tests use the same steps as methods: Tap("Login"), Type("E-mail", "a@b.c"), Done, Toggle, Pick,
     /// SetDate, SetTime, Answer, Back, Swipe, Submit, OpenLink, Push, NewToken, TapNotification,
     /// PressNotificationButton, Sleep, Resume, Wait, Idle; or Do("tap Login"). Each step then runs the
-    /// main looper until the app is idle (no queued work, no animation, no HTTP request in flight,
-    /// nothing posted for QuietTime and no async void handler of this step still running; at most MaxWait). Screen is the page shown plus
-    /// what the step brought (toasts, notifications, opened addresses, dialled numbers, crashes).
-    /// WaitUntil(condition) pumps until the condition holds. Call a phone from one thread at a time.
+    /// main looper until the app is idle: no queued work, no animation, no HTTP request in flight, no
+    /// async void handler of this step still running, nothing posted for QuietTime (at most MaxWait).
+    /// Screen is the page shown plus what the step brought (toasts, notifications, opened addresses,
+    /// dialled numbers, crashes); an app exception crashes the app (Crashes, Logcat). Between steps
+    /// nothing runs; WaitUntil(condition) pumps until the condition holds. Use a phone from one thread
+    /// at a time, one phone at a time (Phone.Current, Application.Current and Device are static).
     /// Special views: register Phone.Describers[typeof(MyMap)] = v => "map ...", or give the view a
     /// public string DescribeOnScreen() method (and bool TapOnScreen(string text) to take taps).
     /// </summary>
