@@ -134,7 +134,7 @@ namespace Talsalia.ViewModel
             }
             catch (Exception ex)
             {
-                ErrorMessage = ServerErrorMessages.UnknownServerErrorMessage;
+                ErrorMessage = Talsalia.Resource.ServerErrorMessages.UnknownServerErrorMessage;
                 Crashes.TrackError(ex);
             }
             finally
@@ -166,7 +166,7 @@ namespace Talsalia.ViewModel
             }
             catch (Exception ex)
             {
-                ErrorMessage = ServerErrorMessages.UnknownServerErrorMessage;
+                ErrorMessage = Talsalia.Resource.ServerErrorMessages.UnknownServerErrorMessage;
                 Crashes.TrackError(ex);
             }
             finally

@@ -4,6 +4,7 @@ using Talsalia.Model;
 using Talsalia.Resource;
 using Talsalia.Service.Dto;
 using Talsalia.Service.Interface;
+using INavigationService = Talsalia.Service.Interface.INavigationService;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -16,6 +17,7 @@ using GalaSoft.MvvmLight.Views;
 using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;
 using Xamarin.Forms;
+using ServerErrorMessages = Talsalia.Helpers.ServerErrorMessages;
 
 namespace Talsalia.ViewModel
 {

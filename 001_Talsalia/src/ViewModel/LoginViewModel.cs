@@ -9,6 +9,7 @@ using Talsalia.Helpers;
 using Talsalia.Messages;
 using Talsalia.Service.Dto;
 using Talsalia.Service.Interface;
+using INavigationService = Talsalia.Service.Interface.INavigationService;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

@@ -14,6 +14,7 @@ using Talsalia.Service.Dto;
 using Talsalia.Service.Interface;
 using Xamarin.Forms;
 using INavigationService = Talsalia.Service.Interface.INavigationService;
+using ServerErrorMessages = Talsalia.Helpers.ServerErrorMessages;
 
 namespace Talsalia.ViewModel
 {
@@ -376,7 +377,7 @@ namespace Talsalia.ViewModel
                 // Busy is released before pushing the next page; the caller's finally block sets
                 // it again afterwards.
                 IsBusy = false;
-                await _navigationService.PushModalAndWrapAsync(nameof(Pages.ChargingDetailsPage));
+                await _navigationService.PushModalAndWrapAsync("ChargingDetailsPage");
             }
         }
 
@@ -389,7 +390,7 @@ namespace Talsalia.ViewModel
             WaitingToFinishChargingViewModel vm = SimpleIoc.Default.GetInstance<WaitingToFinishChargingViewModel>();
             // The waiting page receives only the process id and must load everything else itself.
             vm.ChargingProcessId = ChargingProcessId;
-            await _navigationService.PushModalAndWrapAsync(nameof(Pages.WaitingToFinishChargingPage));
+            await _navigationService.PushModalAndWrapAsync("WaitingToFinishChargingPage");
         }
 
         /// <summary>

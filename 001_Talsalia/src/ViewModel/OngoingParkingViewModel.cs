@@ -16,6 +16,7 @@ using Xamarin.Forms;
 using Microsoft.AppCenter.Analytics;
 using Plugin.ExternalMaps;
 using INavigationService = Talsalia.Service.Interface.INavigationService;
+using ServerErrorMessages = Talsalia.Helpers.ServerErrorMessages;
 
 namespace Talsalia.ViewModel
 {
@@ -199,7 +200,7 @@ namespace Talsalia.ViewModel
         {
             // This is logged before the busy check, so taps that are ignored while busy are
             // counted too.
-            Analytics.TrackEvent(AppCenterMessages.OngoingParking_StopParking, new Dictionary<string, string> { { "ReservationId", ReservationData?.ReservationId.ToString() } });
+            Analytics.TrackEvent(AppCenterMessages.OngoingParkingStopParking, new Dictionary<string, string> { { "ReservationId", ReservationData?.ReservationId.ToString() } });
 
             if (IsBusy)
             {

@@ -10,6 +10,7 @@ using Talsalia.Helpers;
 using Talsalia.Model;
 using Talsalia.Resource;
 using Talsalia.Service.Interface;
+using INavigationService = Talsalia.Service.Interface.INavigationService;
 using Plugin.ExternalMaps;
 using Plugin.ExternalMaps.Abstractions;
 using Xamarin.Forms;

@@ -13,9 +13,11 @@ using Talsalia.Model;
 using Talsalia.Resource;
 using Talsalia.Service.Dto;
 using Talsalia.Service.Interface;
+using INavigationService = Talsalia.Service.Interface.INavigationService;
 using Plugin.ExternalMaps;
 using Plugin.ExternalMaps.Abstractions;
 using Xamarin.Forms;
+using ServerErrorMessages = Talsalia.Helpers.ServerErrorMessages;
 
 namespace Talsalia.ViewModel
 {

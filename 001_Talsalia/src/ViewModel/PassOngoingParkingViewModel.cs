@@ -12,8 +12,10 @@ using Talsalia.Model;
 using Talsalia.Resource;
 using Talsalia.Service.Dto;
 using Talsalia.Service.Interface;
+using INavigationService = Talsalia.Service.Interface.INavigationService;
 using Plugin.ExternalMaps;
 using Xamarin.Forms;
+using ServerErrorMessages = Talsalia.Helpers.ServerErrorMessages;
 
 namespace Talsalia.ViewModel
 {

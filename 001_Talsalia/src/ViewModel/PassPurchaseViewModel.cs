@@ -18,6 +18,7 @@ namespace Talsalia.ViewModel
     using Service.Dto;
     using Service.Interface;
     using Xamarin.Forms;
+    using ServerErrorMessages = Talsalia.Helpers.ServerErrorMessages;
 
     /// <summary>
     /// View Model for PassPurchase page

@@ -17,6 +17,7 @@ using System.Collections.ObjectModel;
 using Talsalia.Resource;
 using GalaSoft.MvvmLight.Ioc;
 using INavigationService = Talsalia.Service.Interface.INavigationService;
+using ServerErrorMessages = Talsalia.Helpers.ServerErrorMessages;
 
 namespace Talsalia.ViewModel
 {

@@ -33,6 +33,7 @@ using Position = Xamarin.Forms.Maps.Position;
 using MapSpan = TK.CustomMap.MapSpan;
 using Distance = TK.CustomMap.Distance;
 using INavigationService = Talsalia.Service.Interface.INavigationService;
+using ServerErrorMessages = Talsalia.Helpers.ServerErrorMessages;
 
 namespace Talsalia.ViewModel
 {

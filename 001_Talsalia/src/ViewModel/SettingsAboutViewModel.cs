@@ -11,7 +11,6 @@ using Talsalia.Resource;
 using Talsalia.Service.Dto;
 using Talsalia.Service.Exceptions;
 using Talsalia.Service.Interface;
-using Talsalia.Service.Service;
 using Plugin.StoreReview;
 using Version.Plugin;
 using Xamarin.Auth;

@@ -11,6 +11,7 @@ using Plugin.Share.Abstractions;
 using GalaSoft.MvvmLight.Command;
 using Microsoft.AppCenter.Crashes;
 using Talsalia.Service.Interface;
+using INavigationService = Talsalia.Service.Interface.INavigationService;
 using Talsalia.Model;
 using Talsalia.Service.Dto;
 using System.Linq;

@@ -9,6 +9,7 @@ using GalaSoft.MvvmLight.Views;
 using Xamarin.Forms;
 using Talsalia.Resource;
 using Talsalia.Service.Interface;
+using INavigationService = Talsalia.Service.Interface.INavigationService;
 using GalaSoft.MvvmLight.Command;
 using Microsoft.AppCenter.Crashes;
 using Talsalia.Service.Dto;
@@ -278,7 +279,7 @@ namespace Talsalia.ViewModel
             {
                 // ShowMessage returns true only when the user picks the logout button.
                 bool confirmed = await _dialogService.ShowMessage(TalsaliaResources.SignOutConfirmationText, TalsaliaResources.ConfirmationText,
-                    TalsaliaResources.LogoutMenuItemText.ToUpperInvariant(), TalsaliaResources.CancelButtonText.ToUpperInvariant());
+                    TalsaliaResources.LogoutMenuItemText.ToUpperInvariant(), TalsaliaResources.CancelButtonText.ToUpperInvariant(), null);
 
                 if (confirmed)
                 {

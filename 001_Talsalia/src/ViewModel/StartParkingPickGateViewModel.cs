@@ -21,6 +21,7 @@ namespace Talsalia.ViewModel
     using Service.Dto;
     using Xamarin.Forms;
     using INavigationService = Talsalia.Service.Interface.INavigationService;
+    using ServerErrorMessages = Talsalia.Helpers.ServerErrorMessages;
 
     /// <summary>
     /// Lets the driver pick a gate and starts parking there, either open-ended on PositionId or

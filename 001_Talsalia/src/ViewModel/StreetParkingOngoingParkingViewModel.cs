@@ -13,6 +13,7 @@ using Talsalia.Service.Dto;
 using Talsalia.Service.Interface;
 using Xamarin.Forms;
 using INavigationService = Talsalia.Service.Interface.INavigationService;
+using ServerErrorMessages = Talsalia.Helpers.ServerErrorMessages;
 
 namespace Talsalia.ViewModel
 {

@@ -9,6 +9,7 @@ using GalaSoft.MvvmLight.Views;
 using Microsoft.AppCenter.Crashes;
 using Microsoft.AppCenter.Analytics;
 using Talsalia.Service.Interface;
+using INavigationService = Talsalia.Service.Interface.INavigationService;
 using Talsalia.Service.Dto;
 using Talsalia.Resource;
 using Talsalia.Model;
@@ -17,6 +18,7 @@ using System.Windows.Input;
 using GalaSoft.MvvmLight.Command;
 using Talsalia.Messages;
 using GalaSoft.MvvmLight.Ioc;
+using ServerErrorMessages = Talsalia.Helpers.ServerErrorMessages;
 
 namespace Talsalia.ViewModel
 {

@@ -11,6 +11,7 @@ namespace Talsalia.ViewModel
     using Talsalia.Helpers;
     using Talsalia.Service.Dto;
     using Talsalia.Service.Interface;
+    using INavigationService = Talsalia.Service.Interface.INavigationService;
     using Xamarin.Forms;
 
     /// <summary>

@@ -1,0 +1,9 @@
+// SKELETON: replaced by the full view model from branch vm-new
+using GalaSoft.MvvmLight;
+
+namespace Talsalia.ViewModel
+{
+    public class AcceptLatestTOSAndPrivacyPolicyViewModel : ViewModelBase
+    {
+    }
+}
