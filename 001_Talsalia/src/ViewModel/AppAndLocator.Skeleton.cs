@@ -23,6 +23,16 @@ namespace Talsalia
             throw new NotImplementedException();
         }
 
+        public static Task ProcessGuestReservation()
+        {
+            throw new NotImplementedException();
+        }
+
+        public static Task ProcessCompanyInvitation()
+        {
+            throw new NotImplementedException();
+        }
+
         public static void GoToMainPage(int pageIndex = 0)
         {
             throw new NotImplementedException();
