@@ -17,7 +17,6 @@ using Java.Util.Concurrent;
 using System.Linq;
 using System.Threading.Tasks;
 using Talsalia.Droid.PlatformSpecificServices;
-using Talsalia.Common.Features.Payments;
 
 namespace Talsalia.Droid
 {
