@@ -22,7 +22,9 @@ namespace TalsaliaServer
             var state = new State(seed);
 
             var builder = WebApplication.CreateBuilder(new WebApplicationOptions { ContentRootPath = AppContext.BaseDirectory });
-            builder.Logging.ClearProviders();
+            // Only problems (a handler's exception answers 500) reach the console, beside the
+            // server's own [sms], [gate] and [billing] lines.
+            builder.Logging.ClearProviders().AddSimpleConsole().SetMinimumLevel(LogLevel.Warning);
             builder.WebHost.UseUrls($"http://127.0.0.1:{port}");
             var app = builder.Build();
 
