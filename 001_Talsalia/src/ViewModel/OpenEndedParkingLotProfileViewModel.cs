@@ -381,7 +381,7 @@ namespace Talsalia.ViewModel
                 { "CarId", CurrentCar?.CarId.ToString() }
             });
 
-            if (IsBusy)
+            if (IsBusy || !IsStartable)
                 return;
 
             try

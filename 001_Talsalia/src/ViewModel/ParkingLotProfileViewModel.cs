@@ -290,7 +290,7 @@ namespace Talsalia.ViewModel
                 { "ParkingPositionId", ParkingPosition?.ParkingPositionId.ToString() }
             });
 
-            if (IsBusy)
+            if (IsBusy || ParkingPosition == null)
                 return;
 
             try
