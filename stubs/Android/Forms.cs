@@ -51,7 +51,8 @@ namespace Xamarin.Forms
         public string GetMD5Hash(string input) => string.Concat(MD5.HashData(Encoding.UTF8.GetBytes(input)).Select(b => b.ToString("x2")));
         public Color GetNamedColor(string name) => Color.Default;
         public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => http.GetStreamAsync(uri, cancellationToken);
-        public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException("No isolated storage on the stand-in phone");
+        /// <summary>The app's private files (UriImageSource keeps its image cache there).</summary>
+        public IIsolatedStorageFile GetUserStoreForApplication() => new AppFiles(Path.Combine(Path.GetTempPath(), "android-standin", phone.PackageName ?? "app"));
         public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) => new SizeRequest(Size.Zero);
         public void StartTimer(TimeSpan interval, Func<bool> callback) => phone.Looper.AddTimer(interval, callback);
         public void QuitApplication() => phone.FinishAll();
@@ -72,6 +73,23 @@ namespace Xamarin.Forms
             NamedSize.Subtitle => 16,
             _ => 14,
         };
+    }
+
+    /// <summary>A folder as the app's isolated storage.</summary>
+    sealed class AppFiles : IIsolatedStorageFile
+    {
+        readonly string root;
+
+        public AppFiles(string root) { this.root = root; Directory.CreateDirectory(root); }
+
+        string In(string path) => Path.Combine(root, path);
+
+        public Task CreateDirectoryAsync(string path) { Directory.CreateDirectory(In(path)); return Task.CompletedTask; }
+        public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(In(path)));
+        public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(In(path)));
+        public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(In(path))));
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => OpenFileAsync(path, mode, access, FileShare.Read);
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) => Task.FromResult<Stream>(new FileStream(In(path), mode, access, share));
     }
 
     sealed class SystemResources : ISystemResourcesProvider
