@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Android.StandIn;
 using GalaSoft.MvvmLight.Ioc;
@@ -12,6 +13,8 @@ using GalaSoft.MvvmLight.Messaging;
 using Microsoft.AspNetCore.Builder;
 using Newtonsoft.Json.Linq;
 using Plugin.Connectivity;
+using Plugin.Permissions;
+using Plugin.Permissions.Abstractions;
 using Plugin.Settings;
 using Talsalia.Droid;
 using Talsalia.Helpers;
@@ -53,6 +56,8 @@ namespace Talsalia.Tests
 
             CrossSettings.UseFile(Path.Combine(folder, "settings.json"));
             Settings.ServerUrl = Settings.GoogleMapsApiUrl = Settings.FacebookGraphUrl = ServerUrl;
+            // The phone's GPS fix: by City Hall of the seed's town (the Geolocator stand-in reads it).
+            CrossSettings.Current.AddOrUpdateValue("DevicePosition", "47.1005,19.4998");
             NewProcess();
             Phone = new Phone();
             Phone.Install(typeof(MainActivity).Assembly);
@@ -105,16 +110,19 @@ namespace Talsalia.Tests
         /// <summary>
         /// What a new process starts with: MVVM Light's container with only the locator's
         /// registrations, no messenger or MessagingCenter subscribers (the phone subscribes again),
-        /// the network on, the system culture, and a hub with no registrations.
+        /// the network on, location allowed, the system culture, and a hub with no registrations.
         /// </summary>
         static void NewProcess()
         {
+            // The locator's static constructor once more (the runtime runs it only once per process).
+            RuntimeHelpers.RunClassConstructor(typeof(ViewModelLocator).TypeHandle);
             SimpleIoc.Default.Reset();
-            typeof(ViewModelLocator).TypeInitializer.Invoke(null, null);
+            unsafe { ((delegate*<void>)typeof(ViewModelLocator).TypeInitializer.MethodHandle.GetFunctionPointer())(); }
             Messenger.Reset();
             typeof(MessagingCenter).GetMethod("ClearSubscribers", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
             typeof(Phone).GetField("subscribed", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
             CrossConnectivity.SetConnected(true);
+            CrossPermissions.Status = PermissionStatus.Granted;
             NotificationHub.Registrations.Clear();
             CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = null;
             CultureInfo.CurrentCulture = culture;

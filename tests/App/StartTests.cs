@@ -16,6 +16,8 @@ namespace Talsalia.Tests.StartUp
 
             app.StartServer();
             app.Phone.Tap(TalsaliaResources.RetryButtonText);
+            Assert.Contains("== OnBoardingPage", app.Screen);
+            app.Phone.Tap(TalsaliaResources.CloseCommandText);
 
             Assert.Contains("== SignupOrLoginPage", app.Screen);
         }
@@ -35,7 +37,9 @@ namespace Talsalia.Tests.StartUp
         [Fact]
         public void A2_ANewerOptionalVersionAsksAndCancelCarriesOn()
         {
-            using var app = new AppSession(server: s => s.CurrentVersion = "99.0").Launch();
+            using var app = new AppSession(server: s => s.CurrentVersion = "99.0");
+            Settings.ShowOnBoarding = false;
+            app.Launch();
             Assert.Contains(TalsaliaResources.OptionalUpdateConfirmationText, app.Screen);
 
             app.Phone.Answer(TalsaliaResources.CancelButtonText);
@@ -60,6 +64,7 @@ namespace Talsalia.Tests.StartUp
         {
             using var app = new AppSession();
             Settings.SessionTicket = "expired-ticket";
+            Settings.ShowOnBoarding = false;
 
             app.Launch();
 
