@@ -1,10 +1,6 @@
-using Talsalia.Api;
-using Talsalia.Helper;
 using Talsalia.Model;
 using Talsalia.Resource;
-using Talsalia.View.Base;
 using Talsalia.ViewModel;
-using Talsalia.ViewModel.Event;
 using Plugin.ExternalMaps;
 using Plugin.ExternalMaps.Abstractions;
 using Xamarin.Forms;
