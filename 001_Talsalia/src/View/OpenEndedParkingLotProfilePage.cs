@@ -21,9 +21,10 @@ namespace Talsalia.View
 
             //Binding the header with valid text after the viewmodel shows up and make initialization.
             this.SetBinding(TitleProperty, "HeaderTiltle");
-            // Both bindings resolve against the BindingContext, so they only show text once the
-            // view model is set.
-            this.SetBinding(SubtitleProperty, "HeaderCity");
+
+            // The price rows and the service icons are laid out by the templates below.
+            BindableLayout.SetItemTemplate(PriceList, PriceItemTemplate);
+            BindableLayout.SetItemTemplate(ServiceList, ChargerItemTemplate);
         }
 
         /// <summary>

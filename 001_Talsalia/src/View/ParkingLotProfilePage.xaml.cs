@@ -1,7 +1,5 @@
 using System;
 using Xamarin.Forms;
-using Talsalia.Common.Logging;
-using Talsalia.Common.Settings;
 using Talsalia.Model;
 using Talsalia.View.Controls;
 using Talsalia.View.Extensions;
@@ -14,77 +12,19 @@ namespace Talsalia.View
 
         private double? scrollPosition;
    
-        public ParkingLotProfilePage(ParkingLotViewModel viewModel)
+        public ParkingLotProfilePage()
         {
             InitializeComponent();
-            // The lot is read before the binding context is set, and is taken as non-null here.
-            var parkingLot = viewModel.parkingLot;
-            this.BindingContext = viewModel;
+            NavigationPage.SetBackButtonTitle(this, Resource.TalsaliaResources.BackButtonText);
 
-            this.Title = parkingLot.name;
-            // Throws if imageUrl is null or not an absolute URI. Cached images stay valid for 30
-            // days.
-            parkingLotImage.Source = new UriImageSource { Uri = new Uri(parkingLot.imageUrl), CachingEnabled = true, CacheValidity = new TimeSpan(30, 0, 0, 0) };
-
-            // The order of these entries sets each choice's index, which runs from 0 for no
-            // reminder to 3 for three hours before.
-            AlertMe.Items.Add("Don't Notify");
-            AlertMe.Items.Add("1 Hour before");
-            AlertMe.Items.Add("2 Hour before");
-            AlertMe.Items.Add("3 Hour before");
-
-            // A null opening list leaves the hours section empty. Each entry adds two children,
-            // the day and then the bold hours, so the two labels stay paired in that order.
-            if (parkingLot.opening != null)
-            {
-                foreach (var item in parkingLot.opening)
-                {
-                    AvailabilityList.Children.Add(new Label
-                    {
-                        Text = item.Day,
-                        FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
-                        HorizontalOptions = LayoutOptions.FillAndExpand,
-                        HorizontalTextAlignment = TextAlignment.Start,
-                    });
-                    AvailabilityList.Children.Add(new Label
-                    {
-                        Text = item.Hours,
-                        FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
-                        HorizontalOptions = LayoutOptions.End,
-                        HorizontalTextAlignment = TextAlignment.End,
-                        FontAttributes = FontAttributes.Bold
-                    });
-                }
-            }
-
-            // A null services list leaves the section empty. Each service adds a name label
-            // followed by a checkmark image. Unlike the template, the name is shown as given, not
-            // upper-cased.
-            if (parkingLot.services != null)
-            {
-                foreach (var item in parkingLot.services)
-                {
-                    ServiceList.Children.Add(new Label
-                    {
-                        Text = item,
-                        FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
-                        HorizontalOptions = LayoutOptions.FillAndExpand,
-                        HorizontalTextAlignment = TextAlignment.Start,
-                    });
-                    ServiceList.Children.Add(new Image
-                    {
-                        Source = "checkmark.png",
-                        Aspect = Aspect.AspectFit,
-                        HeightRequest = 20,
-                        WidthRequest = 20,
-                        HorizontalOptions = LayoutOptions.End,
-                    });
-                }
-            }
+            // The lists take their rows from the locator's view model (AvailabilityRows,
+            // AvailableServices); the row layouts are the templates below.
+            BindableLayout.SetItemTemplate(AvailabilityList, AvailabilityItemTemplate);
+            BindableLayout.SetItemTemplate(ServiceList, ServiceItemTemplate);
         }
 
         /// <summary>
-        /// Each access builds a new DataTemplate. Rows show the bound item itself in upper case,
+        /// Each access builds a new DataTemplate. Rows show the service name in upper case,
         /// followed by a fixed 20x20 checkmark.
         /// </summary>
         private DataTemplate ServiceItemTemplate => new DataTemplate(() =>
@@ -97,8 +37,7 @@ namespace Talsalia.View
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 HorizontalTextAlignment = TextAlignment.Start,
             };
-            // Path "." binds the whole item, so the items are expected to be plain strings.
-            name.SetBinding(Label.TextProperty, new Binding(".", converter: UpperCaseConverter));
+            name.SetBinding(Label.TextProperty, new Binding("Name", converter: UpperCaseConverter));
             layout.Children.Add(name);
 
             layout.Children.Add(new Image
