@@ -4,7 +4,6 @@ namespace Talsalia.View {
     using Talsalia.Resource;
     
     
-    [XamlFilePathAttribute("View\\OngoingChargingPage.xaml")]
     public partial class OngoingChargingPage : BindableContentPage {
         
         public OngoingChargingPage() {
