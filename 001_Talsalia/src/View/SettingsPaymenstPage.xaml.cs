@@ -9,7 +9,6 @@ namespace Talsalia.View
     /// <summary>
     ///     This page allows the user to set billing information.
     /// </summary>
-    [XamlFilePath("View\\SettingsPaymenstPage.xaml")]
     public partial class SettingsPaymentsPage : BindableContentPage
     {
         public SettingsPaymentsPage()
