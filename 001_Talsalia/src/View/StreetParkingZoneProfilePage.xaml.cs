@@ -2,13 +2,11 @@ using Plugin.DeviceInfo;
 using Plugin.Share;
 using Xamarin.Forms;
 using Talsalia.Model;
-using Talsalia.Service.AppContext;
 using Talsalia.ViewModel;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
 using Plugin.Share.Abstractions;
 using Xamarin.Forms.Xaml;
-using Point = Talsalia.Model.Point;
 
 namespace Talsalia.View
 {
