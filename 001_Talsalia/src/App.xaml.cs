@@ -17,6 +17,12 @@ using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;
 using System.Threading.Tasks;
 using Version.Plugin;
+using INavigationService = Talsalia.Service.Interface.INavigationService;
+using Xamarin.Forms.Xaml;
+
+// Every XAML file is compiled at build, so a type, property or static it names wrongly fails
+// the build rather than the page.
+[assembly: XamlCompilation(XamlCompilationOptions.Compile)]
 
 namespace Talsalia
 {

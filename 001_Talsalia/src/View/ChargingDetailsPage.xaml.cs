@@ -1,6 +1,4 @@
-using Talsalia.Managers;
 using Talsalia.Resource;
-using Talsalia.View.Charging;
 using Talsalia.View.Controls;
 using Xamarin.Forms;
 

@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Talsalia.View
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class OngoingBikeParkingPage : BindableContentPage
     {
         public OngoingBikeParkingPage ()

@@ -2,7 +2,6 @@ using System;
 using FFImageLoading.Forms;
 using GalaSoft.MvvmLight.Command;
 using Talsalia.Converters;
-using Talsalia.Localization;
 using Talsalia.Model;
 using Talsalia.Resource;
 using Talsalia.View.Controls;
@@ -16,15 +15,6 @@ namespace Talsalia.View
     public partial class OngoingBikeParkingPage : BindableContentPage
     {
         private StackLayout PriceList;
-
-        /// <summary>
-        /// The reservation argument is not used; all content comes from the OngoingBikeParkingVM
-        /// binding on the locator.
-        /// </summary>
-        public OngoingBikeParkingPage(TalsaliaReservation reservation)
-        {
-            InitializeComponent();
-        }
 
         private void InitializeComponent()
         {
@@ -352,10 +342,7 @@ namespace Talsalia.View
                 HorizontalOptions = LayoutOptions.FillAndExpand
             };
             PriceList.SetBinding(BindableLayout.ItemsSourceProperty, new Binding("ReservationDetails.Pricing"));
-            var priceItemTemplate = new PriceItemTemplate { root = this };
-            var priceTemplate = new DataTemplate(priceItemTemplate.LoadDataTemplate);
-            priceItemTemplate.parentValues = new object[] { priceTemplate, PriceList, content, scrollView, this };
-            BindableLayout.SetItemTemplate(PriceList, priceTemplate);
+            BindableLayout.SetItemTemplate(PriceList, SettingsBlock());
             content.Children.Add(PriceList);
 
             // Service fee

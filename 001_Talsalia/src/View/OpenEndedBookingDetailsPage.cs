@@ -10,6 +10,9 @@ namespace Talsalia.View
 {
     public partial class OpenEndedBookingDetailsPage : BindableContentPage
     {
+        private CachedImage parkingLotImage;
+        private Image NavigationImage;
+
         /// <summary>
         /// Builds the page in code. The converters must go into Resources before any
         /// GetStaticResource call that names them, or the lookup throws.
@@ -85,7 +88,7 @@ namespace Talsalia.View
                 OutlineColor = (Color)GetStaticResource("TalsaliaGreenColor"),
                 BackgroundColor = (Color)GetStaticResource("TalsaliaGreenColor")
             };
-            navigationInstructionsFrame.SetValue(Layout.PaddingProperty, new Thickness(3));
+            navigationInstructionsFrame.SetValue(Xamarin.Forms.Layout.PaddingProperty, new Thickness(3));
             navigationInstructionsFrame.SetValue(ExtendedFrame.HasShadowProperty, false);
             navigationInstructionsFrame.SetValue(ExtendedFrame.CornerRadiusProperty, 3f);
             navigationInstructionsFrame.GestureRecognizers.Add(CreateNavigateTapRecognizer());
@@ -162,7 +165,7 @@ namespace Talsalia.View
 
             var ratingControl = new RatingControl();
             ratingControl.SetBinding(RatingControl.RatingProperty, new Binding("ReservationData.RatingByDriver"));
-            ratingControl.SetValue(Layout.PaddingProperty, new Thickness(30, 5, 30, 15));
+            ratingControl.SetValue(Xamarin.Forms.Layout.PaddingProperty, new Thickness(30, 5, 30, 15));
             ratingControl.SetBinding(RatingControl.IsReadOnlyProperty, new Binding("IsRatingEnabled", converter: (IValueConverter)GetStaticResource("NegationConverter")));
             ratingControl.SetBinding(RatingControl.RateCommandProperty, new Binding("RateCommand"));
             ratingControl.SetValue(RatingControl.StarImageProperty, ImageSource.FromFile("star_selected.png"));

@@ -1,6 +1,4 @@
-using FFImageLoading;
 using Talsalia.Resource;
-using Talsalia.Utils;
 using Xamarin.Forms;
 
 namespace Talsalia.View

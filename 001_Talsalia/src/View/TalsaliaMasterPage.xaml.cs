@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Talsalia.Framework;
 using Talsalia.Messages;
 using Xamarin.Forms;
 using Microsoft.AppCenter.Analytics;
