@@ -1,7 +1,9 @@
 // Stand-in for the TK.CustomMap NuGet package, which is not served here: TKCustomMap keeps what a map
 // shows (pins, polygons, the region and centre it was moved to, the selected pin) as bindable
 // properties; TapPin and TapPolygon act as a finger on the map would, and Describe writes the map
-// out as text for a screen that has no map to draw.
+// out as text for a screen that has no map to draw. DescribeOnScreen and TapOnScreen are the hooks
+// the Android stand-in's text screen calls: pins are found by title, polygons by their label, which
+// is ItemTemplate's text drawn for the polygon (the app's template shows a zone's code).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -133,7 +135,8 @@ namespace TK.CustomMap
             for (int i = 0; i < polygons.Count; i++)
             {
                 var corners = polygons[i].Coordinates ?? new List<Position>();
-                text.Append("Polygon ").Append(i + 1).Append(": ").Append(corners.Count).Append(" corners");
+                var label = Label(polygons[i]);
+                text.Append("Polygon ").Append(i + 1).Append(string.IsNullOrEmpty(label) ? "" : " " + label).Append(": ").Append(corners.Count).Append(" corners");
                 if (corners.Count > 0)
                     text.Append(" around ").Append(new Position(corners.Average(c => c.Latitude), corners.Average(c => c.Longitude)));
                 text.AppendLine();
@@ -141,6 +144,36 @@ namespace TK.CustomMap
 
             return text.ToString().TrimEnd();
         }
+
+        public string DescribeOnScreen() => Describe();
+
+        /// <summary>A tap on the text screen: a visible pin by its title (or "Pin title", as shown), else a polygon by its label.</summary>
+        public bool TapOnScreen(string text)
+        {
+            bool Same(string s) => string.Equals(s?.Trim(), text?.Trim(), StringComparison.OrdinalIgnoreCase);
+            var pin = (CustomPins ?? Enumerable.Empty<TKCustomMapPin>()).FirstOrDefault(p => p.IsVisible && (Same(p.Title) || Same("Pin " + p.Title)));
+            if (pin != null)
+            {
+                TapPin(pin);
+                return true;
+            }
+            var polygon = (Polygons ?? Enumerable.Empty<TKPolygon>()).FirstOrDefault(p => Same(Label(p)));
+            if (polygon != null)
+                TapPolygon(polygon);
+            return polygon != null;
+        }
+
+        /// <summary>The texts of ItemTemplate's view bound to the polygon, or null without a template.</summary>
+        string Label(TKPolygon polygon)
+        {
+            if (!(ItemTemplate?.CreateContent() is View view))
+                return null;
+            view.BindingContext = polygon;
+            return string.Join(" ", Texts(view).Where(t => !string.IsNullOrWhiteSpace(t))).Trim();
+        }
+
+        static IEnumerable<string> Texts(Element e) =>
+            e is Label label ? new[] { label.Text } : ((IElementController)e).LogicalChildren.SelectMany(Texts);
 
         void OnMapRegionChanged(MapSpan region)
         {

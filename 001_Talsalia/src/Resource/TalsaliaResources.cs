@@ -1653,6 +1653,12 @@ namespace Talsalia.Resource {
             }
         }
         
+        public static string LocateMeButtonText {
+            get {
+                return ResourceManager.GetString("LocateMeButtonText", resourceCulture);
+            }
+        }
+        
         public static string LockButtonText {
             get {
                 return ResourceManager.GetString("LockButtonText", resourceCulture);
@@ -2073,6 +2079,12 @@ namespace Talsalia.Resource {
         public static string ParkingWithPassLabelText {
             get {
                 return ResourceManager.GetString("ParkingWithPassLabelText", resourceCulture);
+            }
+        }
+        
+        public static string ParkingZoneCodePlaceholder {
+            get {
+                return ResourceManager.GetString("ParkingZoneCodePlaceholder", resourceCulture);
             }
         }
         

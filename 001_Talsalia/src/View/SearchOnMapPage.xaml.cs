@@ -6,7 +6,8 @@ using Talsalia.ViewModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using GalaSoft.MvvmLight.Ioc;
-using Talsalia.Connectivity;
+using Plugin.Connectivity;
+using Talsalia.Resource;
 
 namespace Talsalia.View
 {
@@ -94,9 +95,9 @@ namespace Talsalia.View
         {
             var searchBar = (SearchBar)sender;
 
-            if (!NetworkHelper.IsAvailable && searchBar != null)
+            if (!CrossConnectivity.Current.IsConnected && searchBar != null)
             {
-                await NetworkHelper.ShowErrorIsUnavailable();
+                await DisplayAlert(TalsaliaResources.ErrorText, TalsaliaResources.ConnectionErrorNoInternet, "OK");
                 // Setting Text raises TextChanged again, this time with an empty new value.
                 searchBar.Text = string.Empty;
             }
