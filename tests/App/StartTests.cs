@@ -38,7 +38,7 @@ namespace Talsalia.Tests.StartUp
         public void A2_ANewerOptionalVersionAsksAndCancelCarriesOn()
         {
             using var app = new AppSession(server: s => s.CurrentVersion = "99.0");
-            Settings.ShowOnBoarding = false;
+            Settings.ShowOnBoarding = false; // a returning user: the onboarding was seen
             app.Launch();
             Assert.Contains(TalsaliaResources.OptionalUpdateConfirmationText, app.Screen);
 
@@ -64,7 +64,7 @@ namespace Talsalia.Tests.StartUp
         {
             using var app = new AppSession();
             Settings.SessionTicket = "expired-ticket";
-            Settings.ShowOnBoarding = false;
+            Settings.ShowOnBoarding = false; // a returning user: the onboarding was seen
 
             app.Launch();
 
