@@ -86,9 +86,12 @@ namespace TalsaliaServer
             return s.ChargingProcesses.FirstOrDefault(c => c.Id == r.Long("chargingProcessId") && c.User == user);
         }
 
-        /// <summary>Energy at the charger's kWh price, time at its minute price, the lot's service fee on top.</summary>
-        static float Price(State s, ChargingProcess c, DateTime at) =>
-            (float)Math.Round(Energy(c, at) * c.Charger.PricePerKwh + Minutes(c, at) * c.Charger.PricePerMinute + c.Lot.ServiceFee);
+        /// <summary>Energy at the charger's kWh price plus time at its minute price (the invoice's energy and time rows).</summary>
+        static float Usage(ChargingProcess c, DateTime at) =>
+            (float)(Math.Round(Energy(c, at) * c.Charger.PricePerKwh) + Math.Round(Minutes(c, at) * c.Charger.PricePerMinute));
+
+        /// <summary>The usage with the lot's service fee on top: what is billed.</summary>
+        static float Price(State s, ChargingProcess c, DateTime at) => Usage(c, at) + c.Lot.ServiceFee;
 
         public static void Complete(State s, ChargingProcess c)
         {
@@ -123,13 +126,15 @@ namespace TalsaliaServer
                     throughputPower = charging ? (float)Throughput(c) : 0f, totalPower = (float)Math.Round(energy, 2),
                     // Three-phase 400 V.
                     actualCurrent = charging ? (float)Math.Round(Throughput(c) * 1000 / (400 * Math.Sqrt(3)), 1) : 0f,
-                    currentPrice = Price(s, c, now), chargeStart = c.Start, chargeEnd = c.End, stopReason = c.StopReason
+                    // The app shows the service fee beside this price, on top of it.
+                    currentPrice = Usage(c, now), chargeStart = c.Start, chargeEnd = c.End, stopReason = c.StopReason
                 },
                 charger = ChargerDto(s, c.Charger),
                 invoiceRows = c.Completed == null ? new List<object>() : new List<object>
                 {
                     new { invoiceRowId = c.Id * 10 + 1, title = "Energy", amount = (float)Math.Round(energy, 2), unit = "kWh", grossAmount = (float)Math.Round(energy * c.Charger.PricePerKwh) },
                     new { invoiceRowId = c.Id * 10 + 2, title = "Time", amount = (float)Math.Ceiling(Minutes(c, end)), unit = "min", grossAmount = (float)Math.Round(Minutes(c, end) * c.Charger.PricePerMinute) },
+                    new { invoiceRowId = c.Id * 10 + 3, title = "Service fee", amount = 1f, unit = "pc", grossAmount = c.Lot.ServiceFee },
                 },
                 serviceFee = c.Lot.ServiceFee, paymentMode = c.PaymentMode, company = Dto.Company(c.Company)
             };
