@@ -131,6 +131,9 @@ namespace Talsalia.Tests
             RuntimeHelpers.RunClassConstructor(typeof(ViewModelLocator).TypeHandle);
             SimpleIoc.Default.Reset();
             unsafe { ((delegate*<void>)typeof(ViewModelLocator).TypeInitializer.MethodHandle.GetFunctionPointer())(); }
+            // The map's static semaphore afresh: a page of the last test may still hold it.
+            RuntimeHelpers.RunClassConstructor(typeof(SearchOnMapViewModel).TypeHandle);
+            unsafe { ((delegate*<void>)typeof(SearchOnMapViewModel).TypeInitializer.MethodHandle.GetFunctionPointer())(); }
             Messenger.Reset();
             typeof(MessagingCenter).GetMethod("ClearSubscribers", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
             typeof(Phone).GetField("subscribed", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);

@@ -188,6 +188,10 @@ namespace Talsalia.ViewModel
                     }
                     else
                     {
+                        // Cleared before any dialog is shown, because OpenSettingsPayment returns
+                        // at once while IsBusy is true.
+                        IsBusy = false;
+
                         // A negative balance offers to pay off the debt, and an expired or missing
                         // card offers to add one. Both lead to the payment settings. Any other
                         // code is only shown.
