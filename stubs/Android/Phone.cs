@@ -71,6 +71,8 @@ namespace Android.StandIn
         Application app;
         Activity formsHost;
         List<Page> shown = new List<Page>();
+        /// <summary>The picker whose dialog is open: Android's picker renderers open it when the picker is focused, shown or hidden.</summary>
+        View pickerDialog;
         bool foreground, looked;
         int mark, stepOperations, depth, numbers, systemIds;
         SynchronizationContext saved;
@@ -188,19 +190,19 @@ namespace Android.StandIn
             i = i >= 0 ? i : items.FindIndex(x => x?.IndexOf(item.Trim(), StringComparison.OrdinalIgnoreCase) >= 0);
             if (i < 0)
                 throw new InvalidOperationException($"\"{picker}\" has no item \"{item}\"");
-            return () => p.SelectedIndex = i;
+            return () => { p.SelectedIndex = i; CloseDialog(p); };
         });
 
         public void SetDate(string name, DateTime date) => Act(() =>
         {
             var d = Field<DatePicker>(name, "date picker");
-            return () => d.Date = date.Date;
+            return () => { d.Date = date.Date; CloseDialog(d); };
         });
 
         public void SetTime(string name, TimeSpan time) => Act(() =>
         {
             var t = Field<TimePicker>(name, "time picker");
-            return () => t.Time = time;
+            return () => { t.Time = time; CloseDialog(t); };
         });
 
         /// <summary>Presses a button of the open alert or action sheet.</summary>
@@ -228,6 +230,8 @@ namespace Android.StandIn
                     d.Answer(null);
                 };
             var top = IsForeground ? Top : throw new InvalidOperationException("The app is not on the screen");
+            if (PickerDialog is View picker)
+                return () => CloseDialog(picker);
             return top.OnBackPressed;
         });
 
@@ -829,7 +833,33 @@ notification [n] | press <n> <button> | launch | sleep | resume | wait <seconds>
             foreach (var p in gone)
                 ((IPageController)p).SendDisappearing();
             foreach (var p in added)
+            {
+                foreach (var picker in p.Descendants().OfType<View>().Where(v => v is Picker || v is DatePicker || v is TimePicker))
+                {
+                    picker.FocusChangeRequested -= OnPickerFocus;
+                    picker.FocusChangeRequested += OnPickerFocus;
+                }
                 ((IPageController)p).SendAppearing();
+            }
+        }
+
+        /// <summary>A picker's Focus opens its dialog and Unfocus closes it, as the renderers do.</summary>
+        void OnPickerFocus(object sender, VisualElement.FocusRequestArgs e)
+        {
+            var picker = (View)sender;
+            pickerDialog = e.Focus ? picker : pickerDialog == picker ? null : pickerDialog;
+            ((IVisualElementController)picker).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, e.Focus);
+            e.Result = true;
+        }
+
+        /// <summary>The open picker dialog, if it belongs to the page shown.</summary>
+        View PickerDialog => pickerDialog != null && Showing && Chain().Last().Descendants().Contains(pickerDialog) ? pickerDialog : null;
+
+        /// <summary>The dialog's OK or Cancel: the picker loses its focus.</summary>
+        static void CloseDialog(View picker)
+        {
+            if (picker.IsFocused)
+                picker.Unfocus();
         }
 
         static void Collect(Page p, List<Page> live)
@@ -878,6 +908,8 @@ notification [n] | press <n> <button> | launch | sleep | resume | wait <seconds>
         {
             if (dialogs.Count > 0)
                 throw new InvalidOperationException("An alert is open: answer it first");
+            if (PickerDialog is T open && new[] { open.StyleId, open.AutomationId, (open as Picker)?.Title }.Any(k => string.Equals(k?.Trim(), name.Trim(), StringComparison.OrdinalIgnoreCase)))
+                return open;
             return (T)Find(Look().Nodes.Where(n => n.Element is T), name, what).Element;
         }
 
@@ -908,6 +940,9 @@ notification [n] | press <n> <button> | launch | sleep | resume | wait <seconds>
                     text.AppendLine(task.Count == 0 ? "== home screen (app not running)" : !IsForeground ? "== home screen (app in background)" : "== " + Top.GetType().Name);
                 foreach (var d in dialogs)
                     text.AppendLine(d.Text + string.Concat(d.Buttons.Select(b => $" [{b}]")));
+                if (PickerDialog is View picker)
+                    text.AppendLine($"dialog {picker.StyleId ?? picker.AutomationId ?? (picker as Picker)?.Title}: "
+                        + (picker is DatePicker d ? $"date {d.Date:yyyy-MM-dd}" : picker is TimePicker t ? $"time {t.Time:hh\\:mm}" : "pick one of " + string.Join(" | ", ((Picker)picker).Items)));
                 lock (events)
                 {
                     if (full)
