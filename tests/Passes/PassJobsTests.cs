@@ -29,6 +29,7 @@ namespace Talsalia.Tests.Passes
             app.Phone.Tap("Pin Central Garage");
             app.Phone.Tap("Buy pass");
             app.Phone.Tap("30-DAY");
+            app.Phone.Tap("Change");
             app.Phone.SetDate("Valid from", start);
             app.Phone.Tap("Buy pass");
             Assert.Contains("Price: 30,300 Ft", app.Screen);
