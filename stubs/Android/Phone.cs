@@ -830,6 +830,9 @@ notification [n] | press <n> <button> | launch | sleep | resume | wait <seconds>
                 ((IPageController)p).SendDisappearing();
             foreach (var p in added)
                 ((IPageController)p).SendAppearing();
+            // A page that appears may push or pop another (a modal from Appearing): that one appears too.
+            if (gone.Count + added.Count > 0)
+                Sync();
         }
 
         static void Collect(Page p, List<Page> live)

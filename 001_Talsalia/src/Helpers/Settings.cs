@@ -18,7 +18,7 @@ namespace Talsalia.Helpers
         /// + "apple/applesigninauth".
         /// </summary>
         private const string _serverUrl = "https://app.example/";
-        private const string _facebookAppId = "YOUR_FACEBOOK_APP_ID";
+        private const string _facebookAppId = "000000000000000";
         private const string _appCenterSecret = "android=YOUR_ANDROID_APPCENTER_SECRET;ios=YOUR_IOS_APPCENTER_SECRET";
 
         private const string _customerServicePhone = "+15550100000";
@@ -91,7 +91,7 @@ namespace Talsalia.Helpers
         /// Must equal "fb" followed by FacebookAppId, the scheme of RedirectionEndpoint. It is a
         /// separate literal, so change both together.
         /// </summary>
-        public const string OauthFacebookScheme = "fbYOUR_FACEBOOK_APP_ID";
+        public const string OauthFacebookScheme = "fb000000000000000";
 
         private const string IsSneakPeakModeKey = "SneakPeak_live";
         private static readonly bool IsSneakPeakModeDefault = false;
