@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
@@ -64,13 +65,7 @@ namespace Talsalia.Tests.Account
         {
             using var app = Returning(new AppSession());
 
-            app.Phone.Tap(TalsaliaResources.SignupButtonText);
-            app.Phone.Type("EmailEntry", "anna@example.com");
-            app.Phone.Type("PasswordEntry", "Secret123");
-            app.Phone.Tap(TalsaliaResources.NextButtonText);
-            app.Phone.Type("FirstNameEntry", "Anna");
-            app.Phone.Type("LastNameEntry", "Kovacs");
-            app.Phone.Type("PhoneNumberEntry", "+36 30 555 1234");
+            SignupDetails(app);
             app.Phone.Tap(TalsaliaResources.NextButtonText);
             app.Phone.Toggle(TalsaliaResources.SignupAcceptEverythingLabelText);
             app.Phone.Tap(TalsaliaResources.NextButtonText);
@@ -83,6 +78,39 @@ namespace Talsalia.Tests.Account
             var status = Status();
             Assert.Equal("+36 30 555 1234", status.PhoneNumber);
             Assert.False(status.IsTOSNotAccepted || status.IsPrivacyPolicyNotAccepted);
+        }
+
+        /// <summary>From SignupOrLoginPage through the start page to the filled-in details page.</summary>
+        static void SignupDetails(AppSession app)
+        {
+            app.Phone.Tap(TalsaliaResources.SignupButtonText);
+            app.Phone.Type("EmailEntry", "anna@example.com");
+            app.Phone.Type("PasswordEntry", "Secret123");
+            app.Phone.Tap(TalsaliaResources.NextButtonText);
+            app.Phone.Type("FirstNameEntry", "Anna");
+            app.Phone.Type("LastNameEntry", "Kovacs");
+            app.Phone.Type("PhoneNumberEntry", "+36 30 555 1234");
+        }
+
+        [Fact]
+        public void B2_ACouponTheServerRefusesLeadsBackToTheDetailsAndAValidOneIsGranted()
+        {
+            using var app = Returning(new AppSession());
+            SignupDetails(app);
+            app.Phone.Toggle(TalsaliaResources.HasRegistrationCouponLabelText);
+            app.Phone.Type("CouponCodeEntry", "EXPIRED100");
+            app.Phone.Tap(TalsaliaResources.NextButtonText);
+            app.Phone.Toggle(TalsaliaResources.SignupAcceptEverythingLabelText);
+
+            app.Phone.Tap(TalsaliaResources.NextButtonText);
+            Assert.Contains("== SignupDetailsPage", app.Screen);
+            Assert.Contains(ServerErrorMessages.GetLocalizedMessage(ServerErrorMessages.ERROR_CODE_COUPON_EXPIRED), app.Screen);
+            Assert.False(Server(new ProfileService().IsEmailAddressInUse("anna@example.com")));
+
+            app.Phone.Type("CouponCodeEntry", "welcome500");
+            app.Phone.Tap(TalsaliaResources.NextButtonText);
+            app.Phone.Tap(TalsaliaResources.NextButtonText);
+            Assert.Contains(TalsaliaResources.YouReceivedACouponText, app.Screen);
         }
 
         [Fact]
@@ -120,13 +148,17 @@ namespace Talsalia.Tests.Account
         }
 
         [Fact]
-        public void B2_SignUpWithFacebookRegistersTheFacebookAccount()
+        public void B2_SignUpWithFacebookRegistersTheFacebookAccountAfterARefusedSignIn()
         {
             using var app = Returning(new AppSession());
             app.Phone.Tap(TalsaliaResources.SignupButtonText);
+            app.Phone.Tap(TalsaliaResources.SignUpWithFacebookButtonText);
+            app.Phone.OpenLink("fb000000000000000://authorize#error=access_denied");
+            Assert.Contains(TalsaliaResources.FacebookErrorText, app.Screen);
+            app.Phone.Answer("OK");
 
             app.Phone.Tap(TalsaliaResources.SignUpWithFacebookButtonText);
-            Assert.Contains("redirect_uri=fb000000000000000%3A%2F%2Fauthorize", app.Phone.Opened.Single());
+            Assert.Contains("redirect_uri=fb000000000000000%3A%2F%2Fauthorize", app.Phone.Opened.Last());
             app.Phone.OpenLink(FacebookRedirect);
             Assert.Contains("== SignupDetailsPage", app.Screen);
             Assert.Contains("fanni.bokor@example.com (disabled)", app.Screen);
@@ -139,6 +171,27 @@ namespace Talsalia.Tests.Account
             Assert.Contains("== VerifyMobilePage", app.Screen);
             Assert.Equal("facebook", Settings.UserOAuthProvider);
             Assert.Equal(Settings.UserId, Server(new CredentialService().FacebookLoginAsync("10001")).User.UserId);
+        }
+
+        [Theory]
+        [InlineData(" anna.k@mail.example.hu ", true)]
+        [InlineData("anna@example", false)]
+        [InlineData("anna kovacs@example.com", false)]
+        [InlineData("anna@@example.com", false)]
+        [InlineData("@example.com", false)]
+        public void SignupTakesAnEmailWithANameAnAtAndADottedDomain(string email, bool valid)
+        {
+            Assert.Equal(valid, ValidatorHelper.IsValidEmail(email));
+        }
+
+        [Theory]
+        [InlineData("06-30/123 (4567)", true)]
+        [InlineData("+36", false)]
+        [InlineData("+36 30 123 4567 8901 2", false)]
+        [InlineData("+36 30 12a 4567", false)]
+        public void SignupTakesAPhoneNumberOfSevenToFifteenGroupedDigits(string number, bool valid)
+        {
+            Assert.Equal(valid, ValidatorHelper.IsValidPhoneNumber(number));
         }
 
         [Fact]
@@ -259,7 +312,7 @@ namespace Talsalia.Tests.Account
         }
 
         [Fact]
-        public void B6_TheMapsPanelOpensTheCardPageWhoseSkipClosesItAndWhoseFormRegistersTheCard()
+        public void B6_TheMapsPanelOpensTheCardPageWhoseSkipClosesItAndWhoseFormRegistersAValidCard()
         {
             using var app = new AppSession();
             (Settings.UserId, Settings.SessionTicket) = app.SignUp();
@@ -271,10 +324,15 @@ namespace Talsalia.Tests.Account
             app.Phone.Answer(TalsaliaResources.SkipButtonText);
             Assert.Contains("== SearchOnMapPage", app.Screen);
 
-            app.Phone.Tap(TalsaliaResources.CompleteRegistrationText);
-            app.Phone.Submit(new System.Collections.Generic.Dictionary<string, string> { ["cardNumber"] = "4111 1111 1111 1111", ["owner"] = "Test Driver", ["month"] = "12", ["year"] = "2030", ["cvc"] = "123" });
-
-            Assert.Contains("== SearchOnMapPage", app.Screen);
+            void Card(string number)
+            {
+                app.Phone.Tap(TalsaliaResources.CompleteRegistrationText);
+                app.Phone.Submit(new Dictionary<string, string> { ["cardNumber"] = number, ["owner"] = "Test Driver", ["month"] = "12", ["year"] = "2030", ["cvc"] = "123" });
+                Assert.Contains("== SearchOnMapPage", app.Screen);
+            }
+            Card("4111 1111 1111 1112"); // fails the check digit: the bank refuses it
+            Assert.False(Status().HasValidOrPendingBankCard);
+            Card("4111 1111 1111 1111");
             Assert.True(Status().HasValidOrPendingBankCard);
         }
 
