@@ -88,9 +88,10 @@ namespace Talsalia.Tests
 
         /// <summary>
         /// Registers a driver through the app's own client and verifies the phone number with the
-        /// code the server texts; the terms are accepted at registration.
+        /// code the server texts; the terms are accepted at registration. A plate registers a car
+        /// with it.
         /// </summary>
-        public (string UserId, string Ticket) SignUp(string email = "driver@example.com", string password = "Secret123")
+        public (string UserId, string Ticket) SignUp(string email = "driver@example.com", string password = "Secret123", string plate = null)
         {
             return Task.Run(async () =>
             {
@@ -99,12 +100,34 @@ namespace Talsalia.Tests
                 {
                     Email = email, Password = password, FirstName = "Test", LastName = "Driver",
                     PhoneNumber = "+36 30 123 4567", Language = "en", Platform = "android",
+                    WithVehicle = plate != null, PlateNumber = plate,
                 });
                 using var http = new HttpClient();
                 var sms = JObject.Parse(await http.GetStringAsync($"{ServerUrl}debug/sms?email={Uri.EscapeDataString(email)}"));
                 await profile.ValidatePhoneNumberAsync(user.Ticket, (string)sms["code"]);
                 return (user.UserId, user.Ticket);
             }).GetAwaiter().GetResult();
+        }
+
+        /// <summary>Registers a bank card on the server's card page, as the app's web view does.</summary>
+        public void AddCard(string ticket, string number = "4111 1111 1111 1111")
+        {
+            using var http = new HttpClient();
+            var page = http.GetStringAsync($"{ServerUrl}payment/registercard?ticket={ticket}").GetAwaiter().GetResult();
+            var orderId = System.Text.RegularExpressions.Regex.Match(page, "name=\"orderId\" value=\"([^\"]+)\"").Groups[1].Value;
+            http.PostAsync($"{ServerUrl}payment/registercard", new FormUrlEncodedContent(new System.Collections.Generic.Dictionary<string, string>
+            {
+                ["orderId"] = orderId, ["cardNumber"] = number, ["owner"] = "Test Driver", ["month"] = "12", ["year"] = "2030", ["cvc"] = "123",
+            })).GetAwaiter().GetResult().EnsureSuccessStatusCode();
+        }
+
+        /// <summary>A driver with a car (ABC123) and a card, signed in on the phone before the launch.</summary>
+        public string SignInDriver()
+        {
+            string ticket;
+            (Settings.UserId, ticket) = SignUp(plate: "ABC123");
+            AddCard(ticket);
+            return Settings.SessionTicket = ticket;
         }
 
         /// <summary>

@@ -36,7 +36,7 @@ namespace Android.StandIn
     ///   phone.Launch();                           // taps the launcher icon
     ///   phone.RunConsole(Console.In, Console.Out); // typed commands, one per line ("help" lists them)
     ///
-    /// Tests use the same steps as methods: Tap("Login"), Type("E-mail", "a@b.c"), Done, Toggle, Pick,
+    /// Tests use the same steps as methods: Tap("Login"), Type("E-mail", "a@b.c"), Done, Toggle, Pick, Slide,
     /// SetDate, SetTime, Answer, Back, Swipe, Submit, OpenLink, Push, NewToken, TapNotification,
     /// PressNotificationButton, Sleep, Resume, Wait, Idle; or Do("tap Login"). Each step then runs the
     /// main looper until the app is idle: no queued work, no animation, no HTTP request in flight, no
@@ -203,6 +203,13 @@ namespace Android.StandIn
             return () => t.Time = time;
         });
 
+        /// <summary>Moves a slider's thumb to a value (within its range).</summary>
+        public void Slide(string name, double value) => Act(() =>
+        {
+            var s = Field<Slider>(name, "slider");
+            return () => s.Value = value;
+        });
+
         /// <summary>Presses a button of the open alert or action sheet.</summary>
         public void Answer(string button) => Act(() =>
         {
@@ -334,7 +341,7 @@ namespace Android.StandIn
         // ---- typed commands ------------------------------------------------------------------------
 
         public const string Help = @"tap <text> | type <field> = <text> | done <field> | toggle <switch> | pick <picker> = <item>
-date <picker> = yyyy-MM-dd | time <picker> = HH:mm | answer <button> | back | swipe [back]
+date <picker> = yyyy-MM-dd | time <picker> = HH:mm | slide <slider> = <value> | answer <button> | back | swipe [back]
 submit [name=value ...] | link <uri> | push [title=..] [body=..] [key=value ...] | token <token>
 notification [n] | press <n> <button> | launch | sleep | resume | wait <seconds> | screen | quit";
 
@@ -354,6 +361,7 @@ notification [n] | press <n> <button> | launch | sleep | resume | wait <seconds>
                 case "toggle": Toggle(rest); break;
                 case "pick": Pick(Left(), Right()); break;
                 case "date": SetDate(Left(), DateTime.ParseExact(Right(), "yyyy-MM-dd", CultureInfo.InvariantCulture)); break;
+                case "slide": Slide(Left(), double.Parse(Right(), CultureInfo.InvariantCulture)); break;
                 case "time": SetTime(Left(), TimeSpan.ParseExact(Right(), @"h\:mm", CultureInfo.InvariantCulture)); break;
                 case "answer": Answer(rest); break;
                 case "back": Back(); break;

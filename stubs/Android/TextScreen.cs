@@ -112,6 +112,9 @@ namespace Android.StandIn
                 case TimePicker x:
                     Input("time", x, null, x.Time.ToString(@"hh\:mm"));
                     return;
+                case Slider x:
+                    Input("slider", x, null, x.Value.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                    return;
                 case ActivityIndicator x:
                     if (x.IsRunning)
                         Line("(busy)", e, null);

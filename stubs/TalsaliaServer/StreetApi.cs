@@ -33,8 +33,10 @@ namespace TalsaliaServer
                     success = true, error = (string)null,
                     zoneInfo = new
                     {
-                        zoneProfile = Profile(zone, s.Now),
-                        isStartable = car != null && Allowed(zone, car.Type) && !s.StreetParkings.Any(p => p.Car == car && p.End == null),
+                        // The hourly price is the one for the car type asked (else the current car's).
+                        zoneProfile = Profile(zone, s.Now, carType ?? car?.Type),
+                        // A guest may tap start: the app then asks them to sign up.
+                        isStartable = user == null || car != null && Allowed(zone, car.Type) && !s.StreetParkings.Any(p => p.Car == car && p.End == null),
                         availableCars = (user?.Cars ?? new List<Car>()).Select(Dto.Car), car = Dto.Car(car), company = Dto.Company(company),
                         paymentMode = company != null ? PaymentMode.COMPANY : PaymentMode.BANK_CARD
                     }
@@ -220,12 +222,13 @@ namespace TalsaliaServer
             }
         }
 
-        static object Profile(Zone z, DateTime now)
+        static object Profile(Zone z, DateTime now, CarType? type = null)
         {
             var operation = Operation(z, now);
+            var discount = type != null && z.Discounts.TryGetValue(type.ToString(), out var m) ? m : 1;
             return new
             {
-                zoneCode = z.ZoneCode, name = z.Name, operationStart = operation?.open, operationEnd = operation?.close, tarif = z.Tarif,
+                zoneCode = z.ZoneCode, name = z.Name, operationStart = operation?.open, operationEnd = operation?.close, tarif = z.Tarif * discount,
                 serviceFee = z.ServiceFee, minimumCost = z.MinimumCost, minimumLength = z.MinimumLength, maxBillingCost = z.MaxBillingCost,
                 maxBillingLength = z.MaxBillingLength, maxParkingLength = z.MaxParkingLength, isFixTicketZone = z.IsFixTicketZone
             };
