@@ -55,23 +55,29 @@ namespace Talsalia.Droid
         {
             Log.Info(TAG, "FCM Message Received!");
                         
-            // Only the notification payload is read, and a message with no notification or no body
-            // is dropped. Data fields never reach CreateNotification, so parameters arrive here as
-            // null.
+            // A message with no notification or no body is dropped. Its data fields (category,
+            // ids, async) go on to CreateNotification as its parameters.
             if (message.GetNotification() != null && message.GetNotification().Body != null)
             {
-                HandleNotification(message.GetNotification().Body);
+                HandleNotification(message.GetNotification().Body, message.Data);
             }
         }
 
 
-        private void HandleNotification(string messageText)
+        private void HandleNotification(string messageText, IDictionary<string, string> parameters)
         {
             var context = this;
-            // An empty body posts nothing. The title is always the fixed push header text.
+            // An empty body posts nothing. The title is always the fixed push header text. The
+            // category is the event code that may refresh the open screen.
             if (!string.IsNullOrEmpty(messageText))
             {
-                CreateNotification(context, TalsaliaResources.TalsaliaPushMessageHeaderText, messageText);
+                CreateNotification(context, TalsaliaResources.TalsaliaPushMessageHeaderText, messageText, parameters);
+
+                if (parameters != null && parameters.TryGetValue(PushNotificationParameters.ACTION_PARAM_CATEGORY, out var eventCode))
+                {
+                    parameters.TryGetValue(PushNotificationParameters.ACTION_PARAM_ASYNC, out var isAsync);
+                    UpdateUIBasedOnNotification(eventCode, bool.TryParse(isAsync, out var async) && async);
+                }
             }
         }
         
@@ -164,8 +170,8 @@ namespace Talsalia.Droid
                             break;
                         case "street_parking_to_stop_reminder":
                             // Adds four buttons to postpone by 15, 30, 45 and 60 minutes. Each has
-                            // its own action string, so their PendingIntents stay distinct despite
-                            // sharing request code 0.
+                            // its own action string, so their PendingIntents stay distinct within
+                            // the notification, whose id is their request code.
                             AddPostponeReminderStreetParkingCommand(context, builder, parameters, notificationId, "Talsalia.ACTION_POSTPONE_STREET_PARKING_REMINDER_BY_15", 15);
                             AddPostponeReminderStreetParkingCommand(context, builder, parameters, notificationId, "Talsalia.ACTION_POSTPONE_STREET_PARKING_REMINDER_BY_30", 30);
                             AddPostponeReminderStreetParkingCommand(context, builder, parameters, notificationId, "Talsalia.ACTION_POSTPONE_STREET_PARKING_REMINDER_BY_45", 45);
@@ -293,10 +299,10 @@ namespace Talsalia.Droid
                 // CancelCurrent on older versions replaces any earlier broadcast PendingIntent
                 // with the same action, so the extras always come from this notification.
                 PendingIntentFlags flags = Build.VERSION.SdkInt >= BuildVersionCodes.S ? PendingIntentFlags.Immutable : PendingIntentFlags.CancelCurrent;
-                // Request code 0 is shared. On Android 12 and above, without CancelCurrent, a
-                // matching earlier PendingIntent for the same action may be reused with its old
-                // extras.
-                PendingIntent pendingIntent = PendingIntent.GetBroadcast(context, 0, intent, flags);
+                // The notification id is the request code, so each notification's button gets
+                // its own PendingIntent: on Android 12 and above, without CancelCurrent, an
+                // earlier one with the same action and code would be reused with its old extras.
+                PendingIntent pendingIntent = PendingIntent.GetBroadcast(context, notificationId, intent, flags);
 
 #pragma warning disable CA1416 // This call site is reachable on all platforms. 'Notification.Builder.AddAction(int, string?, PendingIntent?)' is unsupported on: 'android' 23.0 and later
                 builder.AddAction(Resource.Drawable.ic_refresh_black_24dp, TalsaliaResources.RestartStreetParkingCommandText, pendingIntent);
@@ -331,7 +337,7 @@ namespace Talsalia.Droid
                     intent.PutExtra("streetParkingId", parameters["streetParkingId"]);
                 }
                 PendingIntentFlags flags = Build.VERSION.SdkInt >= BuildVersionCodes.S ? PendingIntentFlags.Immutable : PendingIntentFlags.CancelCurrent;
-                PendingIntent pendingIntent = PendingIntent.GetBroadcast(context, 0, intent, flags);
+                PendingIntent pendingIntent = PendingIntent.GetBroadcast(context, notificationId, intent, flags);
 #pragma warning disable CA1416 // This call site is reachable on all platforms. 'Notification.Builder.AddAction(int, string?, PendingIntent?)' is unsupported on: 'android' 23.0 and later
                 builder.AddAction(Resource.Drawable.ic_refresh_black_24dp, TalsaliaResources.TurnOnAutoRenewalStreetParkingCommandText, pendingIntent);
 #pragma warning restore CA1416 
@@ -365,7 +371,7 @@ namespace Talsalia.Droid
                     intent.PutExtra("streetParkingId", parameters["streetParkingId"]);
                 }
                 PendingIntentFlags flags = Build.VERSION.SdkInt >= BuildVersionCodes.S ? PendingIntentFlags.Immutable : PendingIntentFlags.CancelCurrent;
-                PendingIntent pendingIntent = PendingIntent.GetBroadcast(context, 0, intent, flags);
+                PendingIntent pendingIntent = PendingIntent.GetBroadcast(context, notificationId, intent, flags);
 #pragma warning disable CA1416 // This call site is reachable on all platforms. 'Notification.Builder.AddAction(int, string?, PendingIntent?)' is unsupported on: 'android' 23.0 and later
                 builder.AddAction(Resource.Drawable.ic_refresh_black_24dp, TalsaliaResources.TurnOnAutoRenewalStreetParkingCommandText, pendingIntent);
 #pragma warning restore CA1416 
@@ -400,7 +406,7 @@ namespace Talsalia.Droid
                     intent.PutExtra("streetParkingId", parameters["streetParkingId"]);
                 }
                 PendingIntentFlags flags = Build.VERSION.SdkInt >= BuildVersionCodes.S ? PendingIntentFlags.Immutable : PendingIntentFlags.CancelCurrent;
-                PendingIntent pendingIntent = PendingIntent.GetBroadcast(context, 0, intent, flags);
+                PendingIntent pendingIntent = PendingIntent.GetBroadcast(context, notificationId, intent, flags);
 #pragma warning disable CA1416 // This call site is reachable on all platforms. 'Notification.Builder.AddAction(int, string?, PendingIntent?)' is unsupported on: 'android' 23.0 and later
                 // The resource string is expected to hold a {0} placeholder that takes the
                 // minutes, for example 15 shown in place of {0}.
