@@ -87,11 +87,11 @@ namespace Talsalia.Tests
         }
 
         /// <summary>
-        /// Registers a driver through the app's own client and verifies the phone number with the
-        /// code the server texts; the terms are accepted at registration. A plate registers a car
-        /// with it.
+        /// Registers a driver through the app's own client and (unless verifyPhone is false)
+        /// verifies the phone number with the code the server texts; the terms are accepted at
+        /// registration. A plate registers a car with it.
         /// </summary>
-        public (string UserId, string Ticket) SignUp(string email = "driver@example.com", string password = "Secret123", string plate = null)
+        public (string UserId, string Ticket) SignUp(string email = "driver@example.com", string password = "Secret123", bool verifyPhone = true, string plate = null)
         {
             return Task.Run(async () =>
             {
@@ -102,11 +102,17 @@ namespace Talsalia.Tests
                     PhoneNumber = "+36 30 123 4567", Language = "en", Platform = "android",
                     WithVehicle = plate != null, PlateNumber = plate,
                 });
-                using var http = new HttpClient();
-                var sms = JObject.Parse(await http.GetStringAsync($"{ServerUrl}debug/sms?email={Uri.EscapeDataString(email)}"));
-                await profile.ValidatePhoneNumberAsync(user.Ticket, (string)sms["code"]);
+                if (verifyPhone)
+                    await profile.ValidatePhoneNumberAsync(user.Ticket, SmsCode(email));
                 return (user.UserId, user.Ticket);
             }).GetAwaiter().GetResult();
+        }
+
+        /// <summary>The verification code the server texted to the driver with this e-mail address (its /debug page).</summary>
+        public string SmsCode(string email)
+        {
+            using var http = new HttpClient();
+            return (string)JObject.Parse(http.GetStringAsync($"{ServerUrl}debug/sms?email={Uri.EscapeDataString(email)}").GetAwaiter().GetResult())["code"];
         }
 
         /// <summary>Registers a bank card on the server's card page, as the app's web view does.</summary>
@@ -141,6 +147,9 @@ namespace Talsalia.Tests
             RuntimeHelpers.RunClassConstructor(typeof(ViewModelLocator).TypeHandle);
             SimpleIoc.Default.Reset();
             unsafe { ((delegate*<void>)typeof(ViewModelLocator).TypeInitializer.MethodHandle.GetFunctionPointer())(); }
+            // The OAuth addresses as a new process reads them from the settings (this test's server).
+            RuntimeHelpers.RunClassConstructor(typeof(Settings.OAuthSettings).TypeHandle);
+            unsafe { ((delegate*<void>)typeof(Settings.OAuthSettings).TypeInitializer.MethodHandle.GetFunctionPointer())(); }
             Messenger.Reset();
             typeof(MessagingCenter).GetMethod("ClearSubscribers", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
             typeof(Phone).GetField("subscribed", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
