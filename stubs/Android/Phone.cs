@@ -268,15 +268,9 @@ namespace Android.StandIn
             return () => Load(web.View, target.ToString(), post ? body : null);
         });
 
-        /// <summary>
-        /// Opens a link from outside the app (browser, mail), so the app is in the background
-        /// first: an ACTION_VIEW intent to the activity whose filter matches.
-        /// </summary>
+        /// <summary>Opens a link from outside the app (browser, mail): an ACTION_VIEW intent to the activity whose filter matches.</summary>
         public void OpenLink(string uri) => Act(() => () =>
-        {
-            ToBackground();
-            Start(new Intent(Intent.ActionView, Android.Net.Uri.Parse(uri)).AddCategory(Intent.CategoryBrowsable).AddFlags(ActivityFlags.NewTask), true);
-        });
+            Start(new Intent(Intent.ActionView, Android.Net.Uri.Parse(uri)).AddCategory(Intent.CategoryBrowsable).AddFlags(ActivityFlags.NewTask), true));
 
         /// <summary>
         /// An FCM message: "title" and "body" make its notification part, the rest its data. As FCM does,

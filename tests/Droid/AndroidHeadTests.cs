@@ -123,6 +123,7 @@ namespace Talsalia.Tests.Droid
             app.Phone.OpenLink("https://app.example/reservation?id=G-1001");
             Assert.Contains(TalsaliaResources.AcceptGuestReservationSuccessMessage, app.Screen);
             app.Phone.Answer("OK");
+            app.Phone.Sleep(); // to the mail app
 
             app.Phone.OpenLink("https://app.example/acceptinvitation?code=BW-JOIN-1");
 
@@ -138,6 +139,7 @@ namespace Talsalia.Tests.Droid
             using var app = new AppSession();
             app.SignInDriver();
             app.Launch();
+            app.Phone.Sleep();
 
             app.Phone.OpenLink("https://app.example/acceptinvitation?code=BW-USED");
 
@@ -151,6 +153,7 @@ namespace Talsalia.Tests.Droid
             Settings.ShowOnBoarding = false;
             app.Launch();
             app.Phone.Tap("Look around first");
+            app.Phone.Sleep();
 
             app.Phone.OpenLink("https://app.example/reservation?id=G-1001");
 
