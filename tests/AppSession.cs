@@ -130,6 +130,15 @@ namespace Talsalia.Tests
             http.PostAsync($"{ServerUrl}payment/registercard", form).GetAwaiter().GetResult().EnsureSuccessStatusCode();
         }
 
+        /// <summary>A driver with a car (ABC123) and a card, signed in on the phone before the launch.</summary>
+        public string SignInDriver()
+        {
+            string ticket;
+            (Settings.UserId, ticket) = SignUp(plate: "ABC123");
+            AddCard(ticket);
+            return Settings.SessionTicket = ticket;
+        }
+
         /// <summary>
         /// What a new process starts with: MVVM Light's container with only the locator's
         /// registrations, no messenger or MessagingCenter subscribers (the phone subscribes again),
