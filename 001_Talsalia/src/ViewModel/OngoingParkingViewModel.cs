@@ -250,6 +250,19 @@ namespace Talsalia.ViewModel
 
                         await _navigationService.PushAsync("EndParkingPickGatePage");
                     }
+                    else
+                    {
+                        // Ended at once (a lot without gates): the finished booking, as after an exit gate.
+                        ReservationDetailsDto bookingDetails = await _parkingService.GetReservationDetailsAsync(Settings.SessionTicket, ReservationData.ReservationId);
+                        if (bookingDetails != null)
+                        {
+                            ViewModelLocator.ResetViewModel<BookingDetailsViewModel>();
+                            SimpleIoc.Default.GetInstance<BookingDetailsViewModel>().Init(new ReservationDetailsModel(bookingDetails));
+                            IsBusy = false;
+                            await _navigationService.PopToRootAsync();
+                            await _navigationService.PushModalAndWrapAsync("BookingDetailsPage");
+                        }
+                    }
                 }
                 else
                 {
