@@ -133,6 +133,8 @@ namespace Talsalia.Tests
             RuntimeHelpers.RunClassConstructor(typeof(ViewModelLocator).TypeHandle);
             SimpleIoc.Default.Reset();
             unsafe { ((delegate*<void>)typeof(ViewModelLocator).TypeInitializer.MethodHandle.GetFunctionPointer())(); }
+            // The map's lock on its updates: one the last app left held would stall this one's map.
+            typeof(SearchOnMapViewModel).GetField("_semaphoreSlim", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new System.Threading.SemaphoreSlim(1, 1));
             Messenger.Reset();
             typeof(MessagingCenter).GetMethod("ClearSubscribers", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
             typeof(Phone).GetField("subscribed", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);

@@ -45,7 +45,8 @@ namespace TalsaliaServer
                 var now = s.Now;
                 var position = State.IsOpen(lot, now) ? Pick(s, lot, now, now.AddMinutes(1), r.Ints("requiredServices")) : null;
                 var until = new[] { position == null ? null : s.AvailableUntil(position, now), State.ClosesAt(lot, now) }.Where(d => d != null).Min();
-                var company = user?.PaymentMode == PaymentMode.COMPANY ? s.Company(user.CompanyId) : null;
+                // A member may let the company pay (the app shows the switch); the user's payment mode sets it.
+                var company = s.Company(user?.CompanyId);
                 return new
                 {
                     parkingLotInformation = LotDto(s, r.BaseUrl, lot, s.FreePositions(lot, now, now.AddMinutes(1), Kind(lot)).Count(), null),
@@ -54,7 +55,7 @@ namespace TalsaliaServer
                     licensePlate = user?.CurrentCar?.Plate, licensePlateCountryCode = user?.CurrentCar?.Country, availableUntil = until,
                     priceInfo = PriceInfo(lot), pricingType = lot.PricingType, serviceFee = lot.ServiceFee,
                     passId = user == null ? null : s.Passes.Where(p => p.User == user && p.Lot == lot && PassApi.IsValid(p, now)).Select(p => (long?)p.Id).FirstOrDefault(),
-                    paymentMode = company != null ? PaymentMode.COMPANY : PaymentMode.BANK_CARD,
+                    paymentMode = company != null && user.PaymentMode == PaymentMode.COMPANY ? PaymentMode.COMPANY : PaymentMode.BANK_CARD,
                     availableCars = (user?.Cars ?? new List<Car>()).Select(Dto.Car), selectedCarId = user?.CurrentCar?.Id,
                     company = Dto.Company(company), utilizationVisible = lot.UtilizationVisible
                 };

@@ -7,6 +7,7 @@ using Talsalia.Helpers;
 using Talsalia.Resource;
 using Talsalia.Service;
 using Talsalia.Service.Dto;
+using ServerSettings = TalsaliaServer.ServerSettings;
 using TalsaliaServerHost = TalsaliaServer.TalsaliaServerHost;
 using Xunit;
 
@@ -23,14 +24,14 @@ namespace Talsalia.Tests.Parking
         const long CentralGarage = 1, MarketSquare = 2, Riverside = 3;
 
         /// <summary>A signed-up driver, the app not yet started; the seed's lots open round the clock if asked.</summary>
-        static AppSession Driver(string card = "4111111111111111", bool alwaysOpen = false)
+        internal static AppSession Driver(string card = "4111111111111111", bool alwaysOpen = false, Action<ServerSettings> server = null)
         {
-            var app = new AppSession(seed: alwaysOpen ? AlwaysOpenSeed() : null);
+            var app = new AppSession(server: server, seed: alwaysOpen ? AlwaysOpenSeed() : null);
             (Settings.UserId, Settings.SessionTicket) = app.SignUp(plate: "ABC123", card: card);
             return app;
         }
 
-        static string AlwaysOpenSeed()
+        internal static string AlwaysOpenSeed()
         {
             var seed = JObject.Parse(File.ReadAllText(Path.Combine(Path.GetDirectoryName(typeof(TalsaliaServerHost).Assembly.Location), "seed.json")));
             foreach (var lot in seed["lots"])
@@ -40,7 +41,7 @@ namespace Talsalia.Tests.Parking
             return path;
         }
 
-        static T Call<T>(Func<Task<T>> call) => Task.Run(call).GetAwaiter().GetResult();
+        internal static T Call<T>(Func<Task<T>> call) => Task.Run(call).GetAwaiter().GetResult();
 
         /// <summary>Books the lot's free position from now for an hour through the app's client.</summary>
         static long Book(long lotId)
@@ -53,7 +54,7 @@ namespace Talsalia.Tests.Parking
         static ReservationDetailsDto Details(long id) => Call(() => new ParkingService().GetReservationDetailsAsync(Settings.SessionTicket, id));
 
         /// <summary>Starts the app and taps the map's current-reservation panel.</summary>
-        static void OpenCurrentReservation(AppSession app)
+        internal static void OpenCurrentReservation(AppSession app)
         {
             app.Launch();
             app.Phone.Tap("Tap here to see your parking");

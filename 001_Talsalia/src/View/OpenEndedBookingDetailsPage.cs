@@ -34,6 +34,10 @@ namespace Talsalia.View
             closeToolbarItem.SetBinding(BindableToolbarItem.IsVisibleProperty, new Binding("IsModal", BindingMode.TwoWay));
             ToolbarItems.Add(closeToolbarItem);
 
+            var helpToolbarItem = new ToolbarItem { Text = TalsaliaResources.HelpCommandText };
+            helpToolbarItem.SetBinding(MenuItem.CommandProperty, new Binding("HelpCommand"));
+            ToolbarItems.Add(helpToolbarItem);
+
             var content = new ScrollView();
             var sl = new StackLayout { Spacing = 0 };
 

@@ -203,6 +203,7 @@ namespace Talsalia.ViewModel
                     // update rating and disable changing
                     ReservationData.RatingByDriver = rateValue;
                     PleaseRateYourParkingText = TalsaliaResources.YourRatingLabelText;
+                    IsRatingEnabled = false;
                 }
             }
             catch (Exception e)
