@@ -91,11 +91,12 @@ namespace Talsalia.Tests
         }
 
         /// <summary>
-        /// Registers a driver through the app's own client and verifies the phone number with the
-        /// code the server texts; the terms are accepted at registration. A plate registers the
-        /// driver's car with it; a card number is then registered on the server's card page.
+        /// Registers a driver through the app's own client and (unless verifyPhone is false)
+        /// verifies the phone number with the code the server texts; the terms are accepted at
+        /// registration. A plate registers the driver's car with it; a card number is then
+        /// registered on the server's card page.
         /// </summary>
-        public (string UserId, string Ticket) SignUp(string email = "driver@example.com", string password = "Secret123", string plate = null, string card = null)
+        public (string UserId, string Ticket) SignUp(string email = "driver@example.com", string password = "Secret123", bool verifyPhone = true, string plate = null, string card = null)
         {
             return Task.Run(async () =>
             {
@@ -106,11 +107,11 @@ namespace Talsalia.Tests
                     PhoneNumber = "+36 30 123 4567", Language = "en", Platform = "android",
                     WithVehicle = plate != null, PlateNumber = plate,
                 });
-                using var http = new HttpClient();
-                var sms = JObject.Parse(await http.GetStringAsync($"{ServerUrl}debug/sms?email={Uri.EscapeDataString(email)}"));
-                await profile.ValidatePhoneNumberAsync(user.Ticket, (string)sms["code"]);
+                if (verifyPhone)
+                    await profile.ValidatePhoneNumberAsync(user.Ticket, SmsCode(email));
                 if (card != null)
                 {
+                    using var http = new HttpClient();
                     var form = await http.GetStringAsync($"{ServerUrl}payment/registercard?ticket={user.Ticket}");
                     var orderId = Regex.Match(form, "name=\"orderId\" value=\"([^\"]+)\"").Groups[1].Value;
                     (await http.PostAsync($"{ServerUrl}payment/registercard", new FormUrlEncodedContent(new Dictionary<string, string>
@@ -120,6 +121,13 @@ namespace Talsalia.Tests
                 }
                 return (user.UserId, user.Ticket);
             }).GetAwaiter().GetResult();
+        }
+
+        /// <summary>The verification code the server texted to the driver with this e-mail address (its /debug page).</summary>
+        public string SmsCode(string email)
+        {
+            using var http = new HttpClient();
+            return (string)JObject.Parse(http.GetStringAsync($"{ServerUrl}debug/sms?email={Uri.EscapeDataString(email)}").GetAwaiter().GetResult())["code"];
         }
 
         /// <summary>
@@ -133,6 +141,9 @@ namespace Talsalia.Tests
             RuntimeHelpers.RunClassConstructor(typeof(ViewModelLocator).TypeHandle);
             SimpleIoc.Default.Reset();
             unsafe { ((delegate*<void>)typeof(ViewModelLocator).TypeInitializer.MethodHandle.GetFunctionPointer())(); }
+            // The OAuth addresses as a new process reads them from the settings (this test's server).
+            RuntimeHelpers.RunClassConstructor(typeof(Settings.OAuthSettings).TypeHandle);
+            unsafe { ((delegate*<void>)typeof(Settings.OAuthSettings).TypeInitializer.MethodHandle.GetFunctionPointer())(); }
             // The map's lock on its updates: one the last app left held would stall this one's map.
             typeof(SearchOnMapViewModel).GetField("_semaphoreSlim", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new System.Threading.SemaphoreSlim(1, 1));
             Messenger.Reset();
