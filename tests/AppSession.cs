@@ -44,11 +44,13 @@ namespace Talsalia.Tests
     {
         static readonly CultureInfo culture = CultureInfo.CurrentCulture, uiCulture = CultureInfo.CurrentUICulture;
         readonly Action<ServerSettings> configure;
+        readonly string seed;
         readonly string folder = Directory.CreateTempSubdirectory("talsalia-").FullName;
 
-        public AppSession(bool serverUp = true, Action<ServerSettings> server = null)
+        public AppSession(bool serverUp = true, Action<ServerSettings> server = null, string seed = null)
         {
             configure = server;
+            this.seed = seed;
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             ServerUrl = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/";
@@ -79,8 +81,8 @@ namespace Talsalia.Tests
             return this;
         }
 
-        /// <summary>Starts the server at ServerUrl, with fresh state.</summary>
-        public void StartServer() => Server = TalsaliaServerHost.Start(new Uri(ServerUrl).Port, null, configure);
+        /// <summary>Starts the server at ServerUrl, with fresh state (from the seed file given, else seed.json).</summary>
+        public void StartServer() => Server = TalsaliaServerHost.Start(new Uri(ServerUrl).Port, seed, configure);
 
         public void StopServer()
         {
@@ -91,9 +93,10 @@ namespace Talsalia.Tests
         /// <summary>
         /// Registers a driver through the app's own client and (unless verifyPhone is false)
         /// verifies the phone number with the code the server texts; the terms are accepted at
-        /// registration. A plate gives a car (H).
+        /// registration. A plate registers the driver's car with it; a card number is then
+        /// registered on the server's card page.
         /// </summary>
-        public (string UserId, string Ticket) SignUp(string email = "driver@example.com", string password = "Secret123", bool verifyPhone = true, string plate = null)
+        public (string UserId, string Ticket) SignUp(string email = "driver@example.com", string password = "Secret123", bool verifyPhone = true, string plate = null, string card = null)
         {
             return Task.Run(async () =>
             {
@@ -106,6 +109,8 @@ namespace Talsalia.Tests
                 });
                 if (verifyPhone)
                     await profile.ValidatePhoneNumberAsync(user.Ticket, SmsCode(email));
+                if (card != null)
+                    AddCard(user.Ticket, card);
                 return (user.UserId, user.Ticket);
             }).GetAwaiter().GetResult();
         }
@@ -153,6 +158,8 @@ namespace Talsalia.Tests
             // The OAuth addresses as a new process reads them from the settings (this test's server).
             RuntimeHelpers.RunClassConstructor(typeof(Settings.OAuthSettings).TypeHandle);
             unsafe { ((delegate*<void>)typeof(Settings.OAuthSettings).TypeInitializer.MethodHandle.GetFunctionPointer())(); }
+            // The map's lock on its updates: one the last app left held would stall this one's map.
+            typeof(SearchOnMapViewModel).GetField("_semaphoreSlim", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new System.Threading.SemaphoreSlim(1, 1));
             Messenger.Reset();
             typeof(MessagingCenter).GetMethod("ClearSubscribers", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
             typeof(Phone).GetField("subscribed", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
