@@ -44,11 +44,13 @@ namespace Talsalia.Tests
     {
         static readonly CultureInfo culture = CultureInfo.CurrentCulture, uiCulture = CultureInfo.CurrentUICulture;
         readonly Action<ServerSettings> configure;
+        readonly string seed;
         readonly string folder = Directory.CreateTempSubdirectory("talsalia-").FullName;
 
-        public AppSession(bool serverUp = true, Action<ServerSettings> server = null)
+        public AppSession(bool serverUp = true, Action<ServerSettings> server = null, string seed = null)
         {
             configure = server;
+            this.seed = seed;
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             ServerUrl = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/";
@@ -79,8 +81,8 @@ namespace Talsalia.Tests
             return this;
         }
 
-        /// <summary>Starts the server at ServerUrl, with fresh state.</summary>
-        public void StartServer() => Server = TalsaliaServerHost.Start(new Uri(ServerUrl).Port, null, configure);
+        /// <summary>Starts the server at ServerUrl, with fresh state (from the seed file given, else seed.json).</summary>
+        public void StartServer() => Server = TalsaliaServerHost.Start(new Uri(ServerUrl).Port, seed, configure);
 
         public void StopServer()
         {
@@ -89,11 +91,12 @@ namespace Talsalia.Tests
         }
 
         /// <summary>
-        /// Registers a driver through the app's own client and verifies the phone number with the
-        /// code the server texts; the terms are accepted at registration. A plate registers the
-        /// driver's car with it; a card number is then registered on the server's card page.
+        /// Registers a driver through the app's own client and (unless verifyPhone is false)
+        /// verifies the phone number with the code the server texts; the terms are accepted at
+        /// registration. A plate registers the driver's car with it; a card number is then
+        /// registered on the server's card page.
         /// </summary>
-        public (string UserId, string Ticket) SignUp(string email = "driver@example.com", string password = "Secret123", string plate = null, string card = null)
+        public (string UserId, string Ticket) SignUp(string email = "driver@example.com", string password = "Secret123", bool verifyPhone = true, string plate = null, string card = null)
         {
             return Task.Run(async () =>
             {
@@ -102,22 +105,43 @@ namespace Talsalia.Tests
                 {
                     Email = email, Password = password, FirstName = "Test", LastName = "Driver",
                     PhoneNumber = "+36 30 123 4567", Language = "en", Platform = "android",
-                    WithVehicle = plate != null, PlateNumber = plate,
+                    WithVehicle = plate != null, PlateNumber = plate, LicensePlateCountry = "H",
                 });
-                using var http = new HttpClient();
-                var sms = JObject.Parse(await http.GetStringAsync($"{ServerUrl}debug/sms?email={Uri.EscapeDataString(email)}"));
-                await profile.ValidatePhoneNumberAsync(user.Ticket, (string)sms["code"]);
+                if (verifyPhone)
+                    await profile.ValidatePhoneNumberAsync(user.Ticket, SmsCode(email));
                 if (card != null)
-                {
-                    var form = await http.GetStringAsync($"{ServerUrl}payment/registercard?ticket={user.Ticket}");
-                    var orderId = Regex.Match(form, "name=\"orderId\" value=\"([^\"]+)\"").Groups[1].Value;
-                    (await http.PostAsync($"{ServerUrl}payment/registercard", new FormUrlEncodedContent(new Dictionary<string, string>
-                    {
-                        ["orderId"] = orderId, ["cardNumber"] = card, ["owner"] = "Test Driver", ["month"] = "12", ["year"] = "2099", ["cvc"] = "123",
-                    }))).EnsureSuccessStatusCode();
-                }
+                    AddCard(user.Ticket, card);
                 return (user.UserId, user.Ticket);
             }).GetAwaiter().GetResult();
+        }
+
+        /// <summary>The verification code the server texted to the driver with this e-mail address (its /debug page).</summary>
+        public string SmsCode(string email)
+        {
+            using var http = new HttpClient();
+            return (string)JObject.Parse(http.GetStringAsync($"{ServerUrl}debug/sms?email={Uri.EscapeDataString(email)}").GetAwaiter().GetResult())["code"];
+        }
+
+        /// <summary>Registers a bank card on the server's card page, as the driver submits it there.</summary>
+        public void AddCard(string ticket, string number = "4111 1111 1111 1111")
+        {
+            using var http = new HttpClient();
+            var page = http.GetStringAsync($"{ServerUrl}payment/registercard?ticket={ticket}").GetAwaiter().GetResult();
+            var orderId = Regex.Match(page, "name=\"orderId\" value=\"([^\"]+)\"").Groups[1].Value;
+            var form = new FormUrlEncodedContent(new Dictionary<string, string>
+            {
+                ["orderId"] = orderId, ["cardNumber"] = number, ["owner"] = "Test Driver", ["month"] = "12", ["year"] = "2099", ["cvc"] = "123",
+            });
+            http.PostAsync($"{ServerUrl}payment/registercard", form).GetAwaiter().GetResult().EnsureSuccessStatusCode();
+        }
+
+        /// <summary>A driver with a car (ABC123) and a card, signed in on the phone before the launch.</summary>
+        public string SignInDriver()
+        {
+            string ticket;
+            (Settings.UserId, ticket) = SignUp(plate: "ABC123");
+            AddCard(ticket);
+            return Settings.SessionTicket = ticket;
         }
 
         /// <summary>
@@ -131,9 +155,11 @@ namespace Talsalia.Tests
             RuntimeHelpers.RunClassConstructor(typeof(ViewModelLocator).TypeHandle);
             SimpleIoc.Default.Reset();
             unsafe { ((delegate*<void>)typeof(ViewModelLocator).TypeInitializer.MethodHandle.GetFunctionPointer())(); }
-            // The map's static semaphore afresh: a page of the last test may still hold it.
-            RuntimeHelpers.RunClassConstructor(typeof(SearchOnMapViewModel).TypeHandle);
-            unsafe { ((delegate*<void>)typeof(SearchOnMapViewModel).TypeInitializer.MethodHandle.GetFunctionPointer())(); }
+            // The OAuth addresses as a new process reads them from the settings (this test's server).
+            RuntimeHelpers.RunClassConstructor(typeof(Settings.OAuthSettings).TypeHandle);
+            unsafe { ((delegate*<void>)typeof(Settings.OAuthSettings).TypeInitializer.MethodHandle.GetFunctionPointer())(); }
+            // The map's lock on its updates: one the last app left held would stall this one's map.
+            typeof(SearchOnMapViewModel).GetField("_semaphoreSlim", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new System.Threading.SemaphoreSlim(1, 1));
             Messenger.Reset();
             typeof(MessagingCenter).GetMethod("ClearSubscribers", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
             typeof(Phone).GetField("subscribed", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
