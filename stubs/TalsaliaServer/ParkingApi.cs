@@ -485,7 +485,8 @@ namespace TalsaliaServer
 
         /// <summary>
         /// Lets the driver in: at once on a lot without gates; without a gate named, the entry
-        /// gates to pick from; through an asynchronous gate later (Tick), else now.
+        /// gates to pick from; an open-ended one through an asynchronous gate later (Tick), else
+        /// now (the app waits on an asynchronous gate only for open-ended and pass parking).
         /// </summary>
         static object Enter(State s, Reservation x, string gateId)
         {
@@ -498,7 +499,7 @@ namespace TalsaliaServer
             var gate = x.Lot.EntryGates.FirstOrDefault(g => g.Id == gateId);
             if (gate == null) return Dto.Result("error_invalid_gate_identification");
             Console.WriteLine($"[gate] {x.Lot.Name} gate {gate.Id} opened for reservation {x.Id}");
-            if (gate.Async)
+            if (gate.Async && x.IsOpenEnded)
             {
                 x.Pending = PendingGate.Entry;
                 x.GateOpened = s.Now;
