@@ -130,6 +130,23 @@ namespace Talsalia.Tests.Charging
         }
 
         [Fact]
+        public void F3_TheCompanyAsCostBearerShowsOnEveryInvoiceRow()
+        {
+            using var app = Driver(card: null);
+            Task.Run(() => new CompanyService().AcceptInvitationAsync(Settings.SessionTicket, "BW-JOIN-1")).GetAwaiter().GetResult();
+            app.Phone.Tap("Pin Central Garage");
+            app.Phone.Toggle("PAID BY BRIGHTWATER LOGISTICS");
+            app.Phone.Tap(TalsaliaResources.StartChargingButtonText);
+            app.Phone.Tap("CG-CH-01");
+
+            StopCharging(app);
+
+            // Energy, time and service fee, then the total.
+            var paidBy = $"{TalsaliaResources.CostBearerLabelText}\nBrightwater Logistics";
+            Assert.Equal(4, Regex.Matches(app.Screen, paidBy).Count);
+        }
+
+        [Fact]
         public void F1_WithoutABankCardTheStartIsRefusedAndYesOpensThePaymentSettings()
         {
             using var app = Driver(card: null);
