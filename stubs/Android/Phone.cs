@@ -841,6 +841,9 @@ notification [n] | press <n> <button> | launch | sleep | resume | wait <seconds>
                 }
                 ((IPageController)p).SendAppearing();
             }
+            // A page that appears may push or pop another (a modal from Appearing): that one appears too.
+            if (gone.Count + added.Count > 0)
+                Sync();
         }
 
         /// <summary>A picker's Focus opens its dialog and Unfocus closes it, as the renderers do.</summary>
