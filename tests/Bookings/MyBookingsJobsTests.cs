@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net.Http;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Talsalia.Helpers;
@@ -182,14 +181,8 @@ namespace Talsalia.Tests.Bookings
                 save.Cars.Add(new CarDto { LicensePlate = "ABC123", LicensePlateCountry = "H", CarType = CarType.CAR });
                 save.Cars.Add(new CarDto { LicensePlate = "XYZ789", LicensePlateCountry = "H", CarType = CarType.CAR });
                 await new ProfileService().SaveProfileCarsAsync(ticket, save);
-                using var http = new HttpClient();
-                var page = await http.GetStringAsync($"{app.ServerUrl}payment/registercard?ticket={ticket}");
-                (await http.PostAsync($"{app.ServerUrl}payment/registercard", new FormUrlEncodedContent(new Dictionary<string, string>
-                {
-                    ["orderId"] = Regex.Match(page, "name=\"orderId\" value=\"([^\"]+)\"").Groups[1].Value,
-                    ["cardNumber"] = "4111 1111 1111 1111", ["owner"] = "Test Driver", ["month"] = "12", ["year"] = "2030", ["cvc"] = "123",
-                }))).EnsureSuccessStatusCode();
             });
+            app.AddCard(ticket);
             return ticket;
         }
 
