@@ -69,7 +69,7 @@ namespace Talsalia.Tests.Bookings
 
             var routes = new (string Group, string Row, string Page)[]
             {
-                (TalsaliaResources.OngoingBookings, @"^Central Garage .* Parking \| \d", "OngoingParkingPage"),
+                (TalsaliaResources.OngoingBookings, @"^Central Garage .* Parking .*\d$", "OngoingParkingPage"),
                 (TalsaliaResources.OngoingBookings, @"^Central Garage .* Open-ended$", "OpenEndedOngoingParkingPage"),
                 (TalsaliaResources.OngoingBookings, "^Station Bike Hub", "OngoingBikeParkingPage"),
                 (TalsaliaResources.OngoingBookings, "^Old Town .* Parking with pass", "PassOngoingParkingPage"),
