@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Net;
@@ -6,6 +7,7 @@ using System.Net.Http;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Android.StandIn;
 using GalaSoft.MvvmLight.Ioc;
@@ -88,9 +90,10 @@ namespace Talsalia.Tests
 
         /// <summary>
         /// Registers a driver through the app's own client and verifies the phone number with the
-        /// code the server texts; the terms are accepted at registration.
+        /// code the server texts; the terms are accepted at registration. A plate registers the
+        /// driver's car with it; a card number is then registered on the server's card page.
         /// </summary>
-        public (string UserId, string Ticket) SignUp(string email = "driver@example.com", string password = "Secret123")
+        public (string UserId, string Ticket) SignUp(string email = "driver@example.com", string password = "Secret123", string plate = null, string card = null)
         {
             return Task.Run(async () =>
             {
@@ -99,10 +102,20 @@ namespace Talsalia.Tests
                 {
                     Email = email, Password = password, FirstName = "Test", LastName = "Driver",
                     PhoneNumber = "+36 30 123 4567", Language = "en", Platform = "android",
+                    WithVehicle = plate != null, PlateNumber = plate,
                 });
                 using var http = new HttpClient();
                 var sms = JObject.Parse(await http.GetStringAsync($"{ServerUrl}debug/sms?email={Uri.EscapeDataString(email)}"));
                 await profile.ValidatePhoneNumberAsync(user.Ticket, (string)sms["code"]);
+                if (card != null)
+                {
+                    var form = await http.GetStringAsync($"{ServerUrl}payment/registercard?ticket={user.Ticket}");
+                    var orderId = Regex.Match(form, "name=\"orderId\" value=\"([^\"]+)\"").Groups[1].Value;
+                    (await http.PostAsync($"{ServerUrl}payment/registercard", new FormUrlEncodedContent(new Dictionary<string, string>
+                    {
+                        ["orderId"] = orderId, ["cardNumber"] = card, ["owner"] = "Test Driver", ["month"] = "12", ["year"] = "2099", ["cvc"] = "123",
+                    }))).EnsureSuccessStatusCode();
+                }
                 return (user.UserId, user.Ticket);
             }).GetAwaiter().GetResult();
         }

@@ -253,10 +253,12 @@ namespace Android.StandIn
         {
             WebViews.Add(w);
             var st = Phone.Current.Web(w);
-            Line("web " + (st.Address ?? (w.Source as UrlWebViewSource)?.Url), w, null);
+            var address = st.Address ?? (w.Source as UrlWebViewSource)?.Url;
+            Line("web " + address, w, null);
             if (st.Html == null)
                 return;
-            Line("  " + WebPage.Text(st.Html), w, null);
+            var hash = address?.IndexOf('#') ?? -1;
+            Line("  " + WebPage.Text(st.Html, hash < 0 ? null : address.Substring(hash + 1)), w, null);
             if (WebPage.Form(st.Html) is var (action, method, fields))
                 Line("  form:" + string.Concat(fields.Select(f => $" {f.Name}={f.Value}")) + " [submit]", w, null);
         }
@@ -275,8 +277,12 @@ namespace Android.StandIn
     {
         const RegexOptions Options = RegexOptions.IgnoreCase | RegexOptions.Singleline;
 
-        public static string Text(string html)
+        /// <summary>The text from the element the address's #fragment names, as a browser scrolls there.</summary>
+        public static string Text(string html, string fragment = null)
         {
+            var at = string.IsNullOrEmpty(fragment) ? null : Regex.Match(html, $@"<[^>]*\bid\s*=\s*[""']?{Regex.Escape(fragment)}[""'\s/>]", Options);
+            if (at?.Success == true)
+                html = html.Substring(at.Index);
             var s = Regex.Replace(html, @"<(script|style|select)\b.*?</\1>", " ", Options);
             s = Regex.Replace(WebUtility.HtmlDecode(Regex.Replace(s, "<[^>]*>", " ")), @"\s+", " ").Trim();
             return s.Length > 400 ? s.Substring(0, 400) + "..." : s;

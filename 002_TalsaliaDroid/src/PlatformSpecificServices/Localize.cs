@@ -30,6 +30,14 @@ namespace Talsalia.Droid.PlatformSpecificServices
             Thread.CurrentThread.CurrentUICulture = newCultureInfo;
             CultureInfo.DefaultThreadCurrentCulture = newCultureInfo;
             CultureInfo.DefaultThreadCurrentUICulture = newCultureInfo;
+
+            // On .NET the culture set above flows only with the calling (often async) code, so the
+            // main thread takes it too: what the user does next is shown in the new language.
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                Thread.CurrentThread.CurrentCulture = newCultureInfo;
+                Thread.CurrentThread.CurrentUICulture = newCultureInfo;
+            });
         }
 
         // Java writes en_US where .NET writes en-US; a language .NET does not know falls back to English.
