@@ -21,7 +21,11 @@ namespace TalsaliaServer
             configure?.Invoke(seed.Settings);
             var state = new State(seed);
 
-            var builder = WebApplication.CreateBuilder(new WebApplicationOptions { ContentRootPath = AppContext.BaseDirectory });
+            // No watch on appsettings files: every start would hold an inotify instance (a test run starts one per test).
+            var builder = WebApplication.CreateBuilder(new WebApplicationOptions
+            {
+                ContentRootPath = AppContext.BaseDirectory, Args = new[] { "--hostBuilder:reloadConfigOnChange=false" }
+            });
             // Only problems (a handler's exception answers 500) reach the console, beside the
             // server's own [sms], [gate] and [billing] lines.
             builder.Logging.ClearProviders().AddSimpleConsole().SetMinimumLevel(LogLevel.Warning);

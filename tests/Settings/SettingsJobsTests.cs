@@ -27,7 +27,9 @@ namespace Talsalia.Tests.SettingsAndHelp
         static string SignIn(AppSession app, string plate = null, string card = null, string email = "driver@example.com")
         {
             string ticket;
-            (Settings.UserId, ticket) = app.SignUp(email, plate: plate, card: card);
+            (Settings.UserId, ticket) = app.SignUp(email, plate: plate);
+            if (card != null)
+                app.AddCard(ticket, card);
             return Settings.SessionTicket = ticket;
         }
 
