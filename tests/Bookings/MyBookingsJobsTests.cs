@@ -45,8 +45,8 @@ namespace Talsalia.Tests.Bookings
                 position = (await openEnded.SearchPositionInAParkingLotAsync(ticket, 1, "en")).ParkingPositionInformation.ParkingPositionId;
                 Assert.True((await openEnded.StartParkingAsync(ticket, position, car2, PaymentMode.BANK_CARD, "IN-1")).IsStarted);
                 var bikes = new BikeParkingService();
-                await bikes.StopBikeParking(ticket, (await bikes.StartBikeParking(ticket, 4, "B01", PaymentMode.BANK_CARD)).ReservationId.Value, "B01");
-                await bikes.StartBikeParking(ticket, 4, "B02", PaymentMode.BANK_CARD);
+                await bikes.StopBikeParking(ticket, (await bikes.StartBikeParking(ticket, 4, "101", PaymentMode.BANK_CARD)).ReservationId.Value, "101");
+                await bikes.StartBikeParking(ticket, 4, "102", PaymentMode.BANK_CARD);
                 var pass = (await passes.BuyPass(ticket, 705, PaymentMode.BANK_CARD)).PassId.Value;
                 for (int i = 0; i < 3; i++) // in, out and in again at Old Town
                     await passes.OpenGateAsync(ticket, pass, null, "OT-1");
