@@ -231,7 +231,7 @@ namespace Talsalia.Tests.Map
             app.Phone.Tap(TalsaliaResources.LotParkingCommandText);
 
             Assert.Contains(TalsaliaResources.TapHereToGoToStreetParkingDetails, app.Screen);
-            Assert.Contains(TalsaliaResources.ElapsedParkingTime + " 00:00", app.Screen);
+            Assert.Matches(TalsaliaResources.ElapsedParkingTime + " 00:0[01]", app.Screen); // the server keeps whole minutes
         }
 
         [Fact]

@@ -132,7 +132,7 @@ namespace Talsalia.Tests.Parking
             var id = Park(CentralGarage, "IN-1");
             OpenCurrentReservation(app);
             Assert.Contains("== OpenEndedOngoingParkingPage", app.Screen);
-            Assert.Contains("Elapsed time\n00:00\nEstimated price\n450 Ft", app.Screen);
+            Assert.Matches("Elapsed time\n00:0[01]\nEstimated price\n450 Ft", app.Screen); // the server keeps whole minutes
 
             app.Phone.Tap(TalsaliaResources.FinishParkingButtonText);
             app.Phone.Answer(TalsaliaResources.YesText.ToUpperInvariant());
@@ -170,7 +170,7 @@ namespace Talsalia.Tests.Parking
             app.Phone.Tap(TalsaliaResources.FinishParkingButtonText);
             app.Phone.Answer(TalsaliaResources.YesText.ToUpperInvariant()); // no gates: ended at once
             Assert.Contains("== OpenEndedBookingDetailsPage \"Market Square Lot\"", app.Screen);
-            Assert.Contains("Total parking time\n00:00", app.Screen);
+            Assert.Matches("Total parking time\n00:0[01]", app.Screen);
             Assert.Contains("Price\n0 Ft", app.Screen); // within the free minutes
 
             app.Phone.Tap("star3");

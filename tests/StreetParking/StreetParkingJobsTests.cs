@@ -204,7 +204,7 @@ namespace Talsalia.Tests.StreetParking
             app.Launch();
             app.Phone.Tap("Tap here to see your street parking");
             Assert.Contains("== StreetParkingOngoingParkingPage", app.Screen);
-            Assert.Contains("ELAPSED TIME\n00:00", app.Screen.Replace("\r", ""));
+            Assert.Matches("ELAPSED TIME\n00:0[01]", app.Screen.Replace("\r", "")); // the server keeps whole minutes
             Assert.Contains("92 Ft", app.Screen); // the minimum 15 minutes at 250 Ft an hour and the fee
 
             app.Phone.Toggle("Automatic renewal");
