@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Text.RegularExpressions;
@@ -284,24 +283,9 @@ namespace Talsalia.Tests.Map
         /// </summary>
         static string Driver(AppSession app, string card = "4111 1111 1111 1111")
         {
-            (Settings.UserId, Settings.SessionTicket) = app.SignUp();
-            var ticket = Settings.SessionTicket;
+            (Settings.UserId, Settings.SessionTicket) = app.SignUp(plate: "ABC123", card: card);
             Settings.ShowOnBoarding = false;
-            Run(async () =>
-            {
-                var save = new ProfileCarsSaveRequestDto { Ticket = ticket };
-                save.Cars.Add(new CarDto { LicensePlate = "ABC123", LicensePlateCountry = "H", CarType = CarType.CAR });
-                await new ProfileService().SaveProfileCarsAsync(ticket, save);
-                using var http = new HttpClient();
-                var page = await http.GetStringAsync($"{app.ServerUrl}payment/registercard?ticket={ticket}");
-                var form = new Dictionary<string, string>
-                {
-                    ["orderId"] = Regex.Match(page, "name=\"orderId\" value=\"([^\"]+)\"").Groups[1].Value,
-                    ["cardNumber"] = card, ["owner"] = "Test Driver", ["month"] = "12", ["year"] = "2030", ["cvc"] = "123",
-                };
-                (await http.PostAsync($"{app.ServerUrl}payment/registercard", new FormUrlEncodedContent(form))).EnsureSuccessStatusCode();
-            });
-            return ticket;
+            return Settings.SessionTicket;
         }
 
         /// <summary>Books a place in the lot from now + startInMinutes for an hour.</summary>
