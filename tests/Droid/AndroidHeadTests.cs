@@ -169,11 +169,11 @@ namespace Talsalia.Tests.Droid
             Settings.UserLanguage = "hu";
             app.Launch();
             app.Phone.Tap("menu");
-            app.Phone.Tap("Street parking");
-            app.Phone.Tap("Select zone");
+            app.Phone.Tap("Utcai parkolás");
+            app.Phone.Tap("Zóna kiválasztása");
 
             Assert.Equal("hu", Xamarin.Essentials.Platform.CurrentActivity.Resources.Configuration.Locale.Language);
-            Assert.Matches(@"Paid parking starts\r?\n\d{4}\. \d{2}\. \d{2}\. 08:00", app.Screen); // Hungarian short dates
+            Assert.Matches(@"Fizetős parkolás kezdete\r?\n\d{4}\. \d{2}\. \d{2}\. 08:00", app.Screen); // Hungarian short dates
         }
     }
 }

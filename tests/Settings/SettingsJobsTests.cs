@@ -126,10 +126,17 @@ namespace Talsalia.Tests.SettingsAndHelp
             Assert.Contains("== SearchOnMapPage", app.Screen);
             Assert.Equal("hu", Settings.UserLanguage);
             Assert.Equal("hu", Server(p => p.GetProfilePersonalAsync(Settings.SessionTicket)).Language);
-            // What the user does next runs in the new culture, and Hungarian puts the family name first.
-            OpenSettings(app);
+            // What the user does next runs in the new culture and its texts, Hungarian puts the family
+            // name first, and the server's refusals read in Hungarian too.
+            app.Phone.Tap("menu");
+            app.Phone.Tap("Beállítások");
             Assert.Equal("hu", CultureInfo.CurrentCulture.Name);
             Assert.Contains("Driver Test", app.Screen);
+            Assert.Contains("[Személyes adatok]", app.Screen);
+            app.Phone.Tap("Kuponok");
+            app.Phone.Type("CouponCode", "NOPE999");
+            app.Phone.Tap("Kupon hozzáadása");
+            Assert.Contains("A kuponkód érvénytelen.", app.Screen);
         }
 
         [Fact]
