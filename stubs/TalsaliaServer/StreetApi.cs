@@ -27,7 +27,8 @@ namespace TalsaliaServer
                 if (carType != null && !Allowed(zone, carType.Value)) return Dto.Result("error_street_parking_not_available_for_type");
                 var user = s.TryUser(r["ticket"]);
                 var car = user?.CurrentCar;
-                var company = user?.PaymentMode == PaymentMode.COMPANY ? s.Company(user.CompanyId) : null;
+                // A company member's company (the profile offers its switch); the user's own choice preselected.
+                var company = s.Company(user?.CompanyId);
                 return new
                 {
                     success = true, error = (string)null,
@@ -38,7 +39,7 @@ namespace TalsaliaServer
                         // A guest may tap start: the app then asks them to sign up.
                         isStartable = user == null || car != null && Allowed(zone, car.Type) && !s.StreetParkings.Any(p => p.Car == car && p.End == null),
                         availableCars = (user?.Cars ?? new List<Car>()).Select(Dto.Car), car = Dto.Car(car), company = Dto.Company(company),
-                        paymentMode = company != null ? PaymentMode.COMPANY : PaymentMode.BANK_CARD
+                        paymentMode = company != null ? user.PaymentMode : PaymentMode.BANK_CARD
                     }
                 };
             });

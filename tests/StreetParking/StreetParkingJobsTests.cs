@@ -162,20 +162,24 @@ namespace Talsalia.Tests.StreetParking
             using var app = new AppSession();
             string ticket;
             (Settings.UserId, ticket) = app.SignUp(plate: "ABC123"); // no card of their own
-            Task.Run(async () =>
-            {
-                await new CompanyService().AcceptInvitationAsync(ticket, "BW-JOIN-1");
-                await new ProfileService().SaveProfilePaymentAsync(ticket, new ProfilePaymentSaveRequestDto { Ticket = ticket, PaymentMode = PaymentMode.COMPANY, BankCards = new List<BankCardDto>() });
-            }).Wait();
             Settings.SessionTicket = ticket;
             StreetMap(app);
             app.Phone.Tap("Select zone");
-            Assert.Contains("switch PAID BY BRIGHTWATER LOGISTICS: on", app.Screen);
+            Assert.DoesNotContain("PAID BY", app.Screen); // not a member yet
+            app.Phone.Sleep(); // to the mail app with the invitation
+            app.Phone.OpenLink("https://app.example/acceptinvitation?code=BW-JOIN-1");
+            app.Phone.Answer("OK");
+            app.Phone.Tap("menu");
+            app.Phone.Tap("Street parking");
+            app.Phone.Tap("Select zone");
+            Assert.Contains("switch PAID BY BRIGHTWATER LOGISTICS: off", app.Screen);
 
+            app.Phone.Toggle("PAID BY BRIGHTWATER LOGISTICS");
             app.Phone.Tap("Start parking");
             Assert.Contains("The cost is paid by Brightwater Logistics.", app.Screen);
             app.Phone.Answer("OK");
 
+            // Without a card of their own, only the company's account lets it start.
             Assert.True(StreetParkings(ticket).Single().IsRunning);
         }
 
