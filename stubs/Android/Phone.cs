@@ -344,7 +344,7 @@ namespace Android.StandIn
 
         // ---- typed commands ------------------------------------------------------------------------
 
-        public const string Help = @"tap <text> | type <field> = <text> | done <field> | toggle <switch> | pick <picker> = <item>
+        public const string Help = @"tap <text> [#n: the n-th with that text] | type <field> = <text> | done <field> | toggle <switch> | pick <picker> = <item>
 date <picker> = yyyy-MM-dd | time <picker> = HH:mm | slide <slider> = <value> | answer <button> | back | swipe [back]
 submit [name=value ...] | link <uri> | push [title=..] [body=..] [key=value ...] | token <token>
 notification [n] | press <n> <button> | launch | sleep | resume | wait <seconds> | screen | quit";
@@ -928,12 +928,19 @@ notification [n] | press <n> <button> | launch | sleep | resume | wait <seconds>
             ? k.IndexOf(text.Trim(), StringComparison.OrdinalIgnoreCase) >= 0
             : k != null && string.Equals(k.Trim(), text.Trim(), StringComparison.OrdinalIgnoreCase));
 
-        /// <summary>The element whose text matches exactly (else partly), the innermost first, then in screen order.</summary>
+        /// <summary>
+        /// The element whose text matches exactly (else partly), the innermost first, then in screen order;
+        /// "text #n" is the n-th of the elements whose text is exactly that, in screen order.
+        /// </summary>
         TextScreen.Node Find(IEnumerable<TextScreen.Node> nodes, string text, string what)
         {
             if (dialogs.Count > 0)
                 throw new InvalidOperationException("An alert is open: answer it first");
             var list = nodes.ToList();
+            var nth = Regex.Match(text, @"^(.*\S)\s+#(\d+)$");
+            if (nth.Success)
+                return list.Where(n => Matches(n, nth.Groups[1].Value, false)).Skip(int.Parse(nth.Groups[2].Value) - 1).FirstOrDefault()
+                    ?? throw new InvalidOperationException($"No {what} \"{text}\" on the screen");
             return list.Where(n => Matches(n, text, false)).OrderByDescending(n => n.Depth).FirstOrDefault()
                 ?? list.Where(n => Matches(n, text, true)).OrderByDescending(n => n.Depth).FirstOrDefault()
                 ?? throw new InvalidOperationException($"No {what} \"{text}\" on the screen");

@@ -143,14 +143,21 @@ namespace Talsalia.Tests.Map
             app.Phone.Tap(TalsaliaResources.OtherButtonText); // a custom start: the date, then the time dialog
             app.Phone.SetDate("StartDatePicker", DateTime.Today.AddDays(1));
             app.Phone.SetTime("StartTimePicker", new TimeSpan(9, 30, 0));
-            app.Phone.Tap(TalsaliaResources.ParkingTimeButtonText120Min);
+            app.Phone.Tap(TalsaliaResources.OtherButtonText + " #2"); // a custom end, first before the start
+            app.Phone.SetDate("EndDatePicker", DateTime.Today.AddDays(1));
+            app.Phone.SetTime("EndTimePicker", new TimeSpan(9, 0, 0));
             app.Phone.Toggle(TalsaliaResources.ElectricChargerRequiredLabelText);
+            app.Phone.Tap(TalsaliaResources.SearchButtonText);
+            Assert.Contains(TalsaliaResources.InvalidStartAndEndDateMessage, app.Screen);
+            app.Phone.Tap(TalsaliaResources.OtherButtonText + " #2");
+            app.Phone.SetDate("EndDatePicker", DateTime.Today.AddDays(1));
+            app.Phone.SetTime("EndTimePicker", new TimeSpan(11, 45, 0));
             app.Phone.Tap(TalsaliaResources.SearchButtonText);
             Assert.Equal(new[] { "Central Garage", "Riverside Park & Ride" }, Pins(app.Screen));
 
             app.Phone.Tap("Pin Central Garage");
             Assert.Contains("== ParkingLotProfilePage", app.Screen);
-            Assert.Matches(@"Start\n.*\n09:30\nEnd\n.*\n11:30\n", app.Screen);
+            Assert.Matches(@"Start\n.*\n09:30\nEnd\n.*\n11:45\n", app.Screen);
         }
 
         [Fact]
