@@ -47,6 +47,8 @@ namespace Talsalia
 
             // This applies only to a signed-in user with an id whose citizen permission is missing
             // or not yet accepted, and only when the profile page was chosen.
+            Device.BeginInvokeOnMainThread(() =>
+            {
             if ((ApiClient.GetLocalUser().CitizenPermission == null || ApiClient.GetLocalUser().CitizenPermission != null &&
                 ApiClient.GetLocalUser().CitizenPermission.AcceptTimestamp == null) &&
                 MainPage is UserProfilePage && !string.IsNullOrWhiteSpace(ApiClient.GetLocalUser().Id))
@@ -67,6 +69,7 @@ namespace Talsalia
                     MainPage = new AcceptLatestTOSAndPrivacyPolicyPage();
                 }
             }
+            });
         }
 
         #endregion
