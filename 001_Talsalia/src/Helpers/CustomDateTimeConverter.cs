@@ -45,7 +45,7 @@ namespace Talsalia.Helpers
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
         {
             // Expects a boxed DateTime; anything else throws when unboxed.
-            writer.WriteValue(((DateTime)value).ToString(_dateTimeFormat));
+            writer.WriteValue(((DateTime)value).ToString(_dateTimeFormat, CultureInfo.InvariantCulture));
         }
     }
 }
