@@ -2,6 +2,7 @@ using Talsalia.Service.Dto;
 using Talsalia.Service.Interface;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Uri = System.Uri;
@@ -134,7 +135,7 @@ namespace Talsalia.Service
             if (startDate.HasValue)
             {
                 // Date only; any time of day on startDate is dropped.
-                values.Add("startDate", startDate.Value.ToString("yyyy-MM-dd"));
+                values.Add("startDate", startDate.Value.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
             }
 
             var result = await PostAsync<BuyPassResultDto>(requestUri, values, hasUser: true);
