@@ -105,7 +105,7 @@ namespace Talsalia.Service
             {
                 // The time uses the 24-hour clock and stops at the minute. Seconds and any offset
                 // or DateTimeKind are dropped, so 14:15:59 goes out as 14:15.
-                values.Add("ongoingNotificationDate", $"{ongoingNotificationDate.Value:yyyy-MM-dd HH:mm}");
+                values.Add("ongoingNotificationDate", ongoingNotificationDate.Value.ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture));
             }
             StreetParkingStartResultDto response = await PostAsync<StreetParkingStartResultDto>(requestUri, values, null, true);
             return response;
