@@ -87,23 +87,25 @@ namespace Talsalia.View.Controls
                 e.Url.Contains("playsinline=") ||
                 e.Url.Contains("autoplay="))
             {
+                // Replacements run in order and only match a query starting with "?". Example:
+                // "?vl=en&playsinline=1" becomes "?autoplay=1&playsinline=1" at the "?vl=en"
+                // step, then "?autoplay=1".
+                var url = e.Url.Replace("?vl=auto", "?autoplay=1");
+                url = url.Replace("?vl=en", "?autoplay=1");
+                url = url.Replace("?vl=en&playsinline=1", "?autoplay=1");
+                url = url.Replace("?vl=auto&playsinline=1", "?autoplay=1");
+                url = url.Replace("?playsinline=1", "?autoplay=1");
+                url = url.Replace("?vl=auto&playsinline=1&autoplay=1", "?autoplay=1");
+                url = url.Replace("?vl=auto&autoplay=1&playsinline=1", "?autoplay=1");
+                url = url.Replace("?autoplay=1&playsinline=1", "?autoplay=1");
+                url = url.Replace("?playsinline=1&autoplay=1", "?autoplay=1");
+                url = url.Replace("?vl=&playsinline=1&autoplay=1", "?autoplay=1");
+                if (url == e.Url)
+                    return;
+                e.Cancel = true;
                 //wait for popup
                 Device.StartTimer(new System.TimeSpan(0, 0, 2), () =>
                 {
-                    e.Cancel = true;
-                    // Replacements run in order and only match a query starting with "?". Example:
-                    // "?vl=en&playsinline=1" becomes "?autoplay=1&playsinline=1" at the "?vl=en"
-                    // step, then "?autoplay=1".
-                    var url = e.Url.Replace("?vl=auto", "?autoplay=1");
-                    url = url.Replace("?vl=en", "?autoplay=1");
-                    url = url.Replace("?vl=en&playsinline=1", "?autoplay=1");
-                    url = url.Replace("?vl=auto&playsinline=1", "?autoplay=1");
-                    url = url.Replace("?playsinline=1", "?autoplay=1");
-                    url = url.Replace("?vl=auto&playsinline=1&autoplay=1", "?autoplay=1");
-                    url = url.Replace("?vl=auto&autoplay=1&playsinline=1", "?autoplay=1");
-                    url = url.Replace("?autoplay=1&playsinline=1", "?autoplay=1");
-                    url = url.Replace("?playsinline=1&autoplay=1", "?autoplay=1");
-                    url = url.Replace("?vl=&playsinline=1&autoplay=1", "?autoplay=1");
                     // Setting Source starts navigation to the rewritten address.
                     Source = url;
                     // Returning false makes the timer body run once.
