@@ -247,8 +247,8 @@ namespace Talsalia.View
         {
             // Focus slides the result list to half the page height minus three heights of the
             // focused control.
-            SearchFocusedHandler = (o, a) => SearchResultList.TranslateTo((Height / 2) - (Search.Height * 3), 0);
-            ParkingZoneCodeFocusedHandler = (o, a) => SearchResultList.TranslateTo((Height / 2) - (ParkingZoneCode.Height * 3), 0);
+            SearchFocusedHandler = (o, a) => SearchResultList.TranslateTo(0, (Height / 2) - (Search.Height * 3));
+            ParkingZoneCodeFocusedHandler = (o, a) => SearchResultList.TranslateTo(0, (Height / 2) - (ParkingZoneCode.Height * 3));
             Search.Focused += SearchFocusedHandler;
             ParkingZoneCode.Focused += ParkingZoneCodeFocusedHandler;
         }
