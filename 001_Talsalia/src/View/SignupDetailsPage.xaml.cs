@@ -60,7 +60,7 @@ namespace Talsalia.View
 
 		void LicensePlate_Completed(object sender, EventArgs e)
 		{
-			if (PhoneNumber.Text.Length == 0)
+			if (string.IsNullOrEmpty(PhoneNumber.Text))
 			{
 				PhoneNumber.Focus();
 			}
