@@ -44,6 +44,7 @@ namespace Talsalia.ViewModel
         /// </summary>
         private bool _isBusy;
         private bool _isListLoading;
+        private int _loadVersion;
         private bool _hasBookings;
         private string _placeHolderText;
 
@@ -103,6 +104,7 @@ namespace Talsalia.ViewModel
         {
             var ongoingGroup = new GroupedActivityItemRowModel { LongName = TalsaliaResources.OngoingBookings };
             var entrancePermissionsGroup = new GroupedActivityItemRowModel { LongName = TalsaliaResources.ValidPasses };
+            var version = ++_loadVersion;
 
             try
             {
@@ -114,6 +116,10 @@ namespace Talsalia.ViewModel
                 Items.Clear();
 
                 var data = await _userActivityService.GetUserCurrentActivities(Settings.SessionTicket);
+
+                // A newer load has started meanwhile; only that one fills the list.
+                if (version != _loadVersion)
+                    return;
 
                 // A null answer counts as "nothing active" and shows no error text.
                 if (data == null)
@@ -182,14 +188,18 @@ namespace Talsalia.ViewModel
             }
             catch (Exception ex)
             {
-                PlaceHolderText = TalsaliaResources.FailedToLoadActiveProcessesText;
+                if (version == _loadVersion)
+                    PlaceHolderText = TalsaliaResources.FailedToLoadActiveProcessesText;
                 Microsoft.AppCenter.Crashes.Crashes.TrackError(ex);
             }
             finally
             {
                 // This runs on every path, including the early return for null data.
-                IsBusy = false;
-                IsListLoading = false;
+                if (version == _loadVersion)
+                {
+                    IsBusy = false;
+                    IsListLoading = false;
+                }
             }
         }
 
