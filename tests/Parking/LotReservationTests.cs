@@ -263,10 +263,10 @@ namespace Talsalia.Tests.Parking
         }
 
         /// <summary>A member of Brightwater Logistics (invitation BW-JOIN-1) on the company booking page.</summary>
-        static AppSession CompanyMember()
+        static AppSession CompanyMember(string plate = "ABC123")
         {
             var app = new AppSession();
-            (Settings.UserId, Settings.SessionTicket) = app.SignUp(plate: "ABC123");
+            (Settings.UserId, Settings.SessionTicket) = app.SignUp(plate: plate);
             Call(() => new CompanyService().AcceptInvitationAsync(Settings.SessionTicket, "BW-JOIN-1"));
             app.Launch();
             app.Phone.Tap("Book a company place");
@@ -308,6 +308,17 @@ namespace Talsalia.Tests.Parking
             app.Phone.Answer(TalsaliaResources.BookButtonText.ToUpperInvariant());
 
             Assert.Contains(TalsaliaResources.ReservationFailedMessageText, app.Screen);
+            Assert.Empty(Call(() => new ParkingService().GetReservationsAsync(Settings.SessionTicket)));
+        }
+
+        [Fact]
+        public void D9_WithoutACarBookDoesNothingAndTheAppRunsOn()
+        {
+            using var app = CompanyMember(plate: null);
+
+            app.Phone.Tap(TalsaliaResources.BookButtonText);
+
+            Assert.Contains("== CompanyReservationPage", app.Screen);
             Assert.Empty(Call(() => new ParkingService().GetReservationsAsync(Settings.SessionTicket)));
         }
     }

@@ -430,6 +430,11 @@ namespace Talsalia.ViewModel
 
             Analytics.TrackEvent("CompanyReservation.Book", props);
 
+            if (CurrentCompanyLot == null || CurrentCar == null)
+            {
+                return;
+            }
+
             await _dialogService.ShowMessage(
                             string.Format(TalsaliaResources.CompanyBookingConfirmationText,
                             CurrentCompanyLot.Name, CurrentCar.DisplayName, PlannedArrivalDateTime, PlannedDepartureDateTime),
