@@ -260,6 +260,7 @@ namespace Talsalia.ViewModel
             {
                 IsBusy = true;
 
+                SelectedValue = extendWithMins;
                 NewPlannedEnd = ReservationData.PlannedEnd.AddMinutes(extendWithMins);
 
                 ExtensionFeeItemDto priceItem = Prices.SingleOrDefault(p => p.ExtendWithMins == extendWithMins);
