@@ -38,6 +38,8 @@ namespace Talsalia.ViewModel
         private OpenEndedReservationDetailsModel _reservationDetails;
         private bool _runElapsedTimeTimer;
         private bool _runEstimatedPriceTimer;
+        private int _elapsedTimeTimerGeneration;
+        private int _estimatedPriceTimerGeneration;
 
         public ICommand NavigateToLotCommand { get; }
         public ICommand HelpCommand { get; }
@@ -183,25 +185,29 @@ namespace Talsalia.ViewModel
         private void InitElapsedTimeTimer()
         {
             _runElapsedTimeTimer = true;
+            var generation = ++_elapsedTimeTimerGeneration;
             // Device.StartTimer repeats while the callback returns true. Clearing the flag stops
             // it at the next tick, up to 10 seconds later.
             Device.StartTimer(TimeSpan.FromSeconds(10), () =>
             {
-                if (_runElapsedTimeTimer)
+                var run = _runElapsedTimeTimer && generation == _elapsedTimeTimerGeneration;
+                if (run)
                 {
                     UpdateParking();
                 }
 
-                return _runElapsedTimeTimer;
+                return run;
             });
         }
 
         private void InitEstimatedPriceTimer()
         {
             _runEstimatedPriceTimer = true;
+            var generation = ++_estimatedPriceTimerGeneration;
             Device.StartTimer(TimeSpan.FromMinutes(1), () =>
             {
-                if (_runEstimatedPriceTimer)
+                var run = _runEstimatedPriceTimer && generation == _estimatedPriceTimerGeneration;
+                if (run)
                 {
                     // Hands the request to a task so the timer callback returns without waiting on
                     // the network.
@@ -211,7 +217,7 @@ namespace Talsalia.ViewModel
                     });
                 }
 
-                return _runEstimatedPriceTimer;
+                return run;
             });
         }
 
