@@ -36,6 +36,7 @@ namespace Talsalia.ViewModel
         private bool _isBusy;
         private bool _runUpdateDataTimer;
         private bool _runUpdateChargingTimeTimer;
+        private int _timerGeneration;
 
         private long _chargerId;
         private long _chargingProcessId;
@@ -149,8 +150,11 @@ namespace Talsalia.ViewModel
         private void InitUpdateDataTimer()
         {
             _runUpdateDataTimer = true;
+            int generation = _timerGeneration;
             Device.StartTimer(TimeSpan.FromSeconds(60), () =>
             {
+                if (generation != _timerGeneration)
+                    return false;
                 // The refresh is gated on the charging-time flag, and the callback's return value
                 // keeps the timer alive. ClosePage and Deactivate clear both flags together, so in
                 // practice both stop at once.
@@ -165,8 +169,11 @@ namespace Talsalia.ViewModel
         private void InitUpdateChargingTimeTimer()
         {
             _runUpdateChargingTimeTimer = true;
+            int generation = _timerGeneration;
             Device.StartTimer(TimeSpan.FromSeconds(30), () =>
             {
+                if (generation != _timerGeneration)
+                    return false;
                 if (_runUpdateChargingTimeTimer)
                     UpdateChargingTime();
                 return _runUpdateChargingTimeTimer;
@@ -369,7 +376,7 @@ namespace Talsalia.ViewModel
             ChargingProcessStatusResultDto result = await _chargerService.GetChargingProcessStatus(Settings.SessionTicket, ChargingProcessId);
             // The details page is opened only on a successful status; otherwise this page is
             // closed with nothing pushed.
-            if (result.IsSuccessful)
+            if (result != null && result.IsSuccessful)
             {
                 ViewModelLocator.ResetViewModel<ChargingDetailsViewModel>();
                 ChargingDetailsViewModel vm = SimpleIoc.Default.GetInstance<ChargingDetailsViewModel>();
@@ -411,6 +418,7 @@ namespace Talsalia.ViewModel
         public void Deactivate()
         {
             // Stops both timers at their next tick. Activate restarts them with a fresh load.
+            _timerGeneration++;
             _runUpdateDataTimer = false;
             _runUpdateChargingTimeTimer = false;
         }
