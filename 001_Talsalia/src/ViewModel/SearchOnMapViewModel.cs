@@ -1171,6 +1171,8 @@ namespace Talsalia.ViewModel
                 return;
             }
 
+            CancellationTokenSource cts = null;
+
             try
             {
                 if (searchParameter.Trim().Length >= SEARCH_TERM_MIN_LENGTH)
@@ -1185,13 +1187,14 @@ namespace Talsalia.ViewModel
                         _cts.Cancel();
                         _cts = null;
                     }
-                    _cts = new CancellationTokenSource();
+                    cts = new CancellationTokenSource();
+                    _cts = cts;
 
                     bool isLoggedIn = !string.IsNullOrWhiteSpace(Settings.SessionTicket);
 
                     IsSearchModeEnabled = true;
 
-                    await DoSearch(searchParameter, isLoggedIn, _cts.Token);
+                    await DoSearch(searchParameter, isLoggedIn, cts.Token);
                 }
             }
             catch (Exception ex)
@@ -1200,8 +1203,11 @@ namespace Talsalia.ViewModel
             }
             finally
             {
-                IsBusy = false;
-                _cts = null;
+                if (_cts == cts)
+                {
+                    IsBusy = false;
+                    _cts = null;
+                }
             }
         }
 
