@@ -305,19 +305,27 @@ namespace Talsalia.ViewModel
             var carToDelete = CarData.CurrentCar;
             if (carToDelete != null)
             {
-                var confirmed = await _dialogService.ShowMessage(
-                    string.Format(TalsaliaResources.DeleteCarConfirmationText, carToDelete.DisplayName ),
-                    TalsaliaResources.ConfirmationText,
-                    buttonConfirmText: "OK",
-                    buttonCancelText: TalsaliaResources.CancelButtonText.ToUpperInvariant(),
-                    afterHideCallback: c => { });
-
-                if (confirmed)
+                IsBusy = true;
+                try
                 {
-                    // Deselect the car that is to be deleted.
-                    CarData.CurrentCar = null;
-                    // Car to be deleted
-                    CarData.CarList.Remove(CarData.CarList.Single(c => c.CarId == carToDelete.CarId));
+                    var confirmed = await _dialogService.ShowMessage(
+                        string.Format(TalsaliaResources.DeleteCarConfirmationText, carToDelete.DisplayName ),
+                        TalsaliaResources.ConfirmationText,
+                        buttonConfirmText: "OK",
+                        buttonCancelText: TalsaliaResources.CancelButtonText.ToUpperInvariant(),
+                        afterHideCallback: c => { });
+
+                    if (confirmed)
+                    {
+                        // Deselect the car that is to be deleted.
+                        CarData.CurrentCar = null;
+                        // Car to be deleted
+                        CarData.CarList.Remove(CarData.CarList.Single(c => c.CarId == carToDelete.CarId));
+                    }
+                }
+                finally
+                {
+                    IsBusy = false;
                 }
             }
         }
