@@ -40,6 +40,7 @@ namespace Talsalia.ViewModel
         private bool _isDirty;
         private ProfilePaymentModel _paymentData;
         private string _errorMessage;
+        private bool _isPayOutDebtConfirming;
 
         /// <summary>
         /// Gets the SaveCommand.
@@ -279,7 +280,7 @@ namespace Talsalia.ViewModel
         private async void PayOutDebtAction()
         {
             Analytics.TrackEvent(AppCenterMessages.SettingsPaymentPayOutDebt);
-            if (IsBusy) return;
+            if (IsBusy || _isPayOutDebtConfirming) return;
 
             // An id of -1 is treated the same as having no saved card. The saved card is checked
             // rather than the current selection, since payment uses the card stored on the server.
@@ -295,12 +296,21 @@ namespace Talsalia.ViewModel
             }
 
             // The confirmation shows the debt amount and the card that will be charged.
-            bool confirmed = await _dialogService.ShowMessage(
-                string.Format(TalsaliaResources.ConfirmPayOutDebtText, PaymentData.UnpaidDebts, PaymentData.OriginalCurrentBankCard.CardNumberMask, PaymentData.OriginalCurrentBankCard.ExpirationDateString),
-                TalsaliaResources.ConfirmationText,
-                "OK", 
-                TalsaliaResources.CancelButtonText.ToUpperInvariant(), 
-                (c) => {});
+            _isPayOutDebtConfirming = true;
+            bool confirmed;
+            try
+            {
+                confirmed = await _dialogService.ShowMessage(
+                    string.Format(TalsaliaResources.ConfirmPayOutDebtText, PaymentData.UnpaidDebts, PaymentData.OriginalCurrentBankCard.CardNumberMask, PaymentData.OriginalCurrentBankCard.ExpirationDateString),
+                    TalsaliaResources.ConfirmationText,
+                    "OK", 
+                    TalsaliaResources.CancelButtonText.ToUpperInvariant(), 
+                    (c) => {});
+            }
+            finally
+            {
+                _isPayOutDebtConfirming = false;
+            }
             if (confirmed)
             {
                 // The busy flag is set only after confirmation, so other commands stay usable
