@@ -69,7 +69,7 @@ namespace Talsalia.ViewModel
             set
             {
                 // If the new start falls after the end, the end date and time are copied from the
-                // start. Each copy goes through the end setters, which run their own ordering
+                // start. The date copy goes through the end date setter, which runs its own ordering
                 // check.
                 if (Set(() => SplitStartDate, ref _splitStartDate, value))
                 {
@@ -77,8 +77,10 @@ namespace Talsalia.ViewModel
 
                     if (SplitStartDateTime > SplitEndDateTime)
                     {
+                        _splitEndTime = SplitStartTime;
+                        RaisePropertyChanged(() => SplitEndTime);
+                        RaisePropertyChanged(() => SplitEndDateTime);
                         SplitEndDate = SplitStartDate;
-                        SplitEndTime = SplitStartTime;
                     }
                 }
             }
@@ -108,15 +110,17 @@ namespace Talsalia.ViewModel
             set
             {
                 // If the new end falls before the start, the start date and time are copied from
-                // the end. Each copy goes through the start setters.
+                // the end. The date copy goes through the start date setter.
                 if (Set(() => SplitEndDate, ref _splitEndDate, value))
                 {
                     RaisePropertyChanged(() => SplitEndDateTime);
 
                     if (SplitEndDateTime < SplitStartDateTime)
                     {
+                        _splitStartTime = SplitEndTime;
+                        RaisePropertyChanged(() => SplitStartTime);
+                        RaisePropertyChanged(() => SplitStartDateTime);
                         SplitStartDate = SplitEndDate;
-                        SplitStartTime = SplitEndTime;
                     }
                 }
             }
