@@ -55,6 +55,8 @@ namespace Talsalia.ViewModel
         private string _maxParkingLengthText;
         private bool _isInitializing;
         private string _ongoingNotificationDateText;
+        private int _elapsedTimeTimerGeneration;
+        private int _estimatedPriceTimerGeneration;
 
         #endregion
 
@@ -610,33 +612,37 @@ namespace Talsalia.ViewModel
         private void InitElapsedTimeTimer()
         {
             _runElapsedTimeTimer = true;
+            var generation = ++_elapsedTimeTimerGeneration;
 
             // Device.StartTimer repeats while the callback returns true. After Deactivate, this
             // timer stops at its next tick, up to 10 seconds later.
             Device.StartTimer(TimeSpan.FromSeconds(10.0), () =>
             {
-                if (_runElapsedTimeTimer)
+                var keepRunning = _runElapsedTimeTimer && generation == _elapsedTimeTimerGeneration;
+                if (keepRunning)
                 {
                     UpdateParking();
                 }
 
-                return _runElapsedTimeTimer;
+                return keepRunning;
             });
         }
 
         private void InitEstimatedPriceTimer()
         {
             _runEstimatedPriceTimer = true;
+            var generation = ++_estimatedPriceTimerGeneration;
 
             //Run the timer with 1 minute delay
             Device.StartTimer(TimeSpan.FromMinutes(1.0), () =>
             {
-                if (_runEstimatedPriceTimer)
+                var keepRunning = _runEstimatedPriceTimer && generation == _estimatedPriceTimerGeneration;
+                if (keepRunning)
                 {
                     UpdateEstimatedPrice();
                 }
 
-                return _runEstimatedPriceTimer;
+                return keepRunning;
             });
         }
 
