@@ -73,6 +73,11 @@ namespace Talsalia.ViewModel
         /// </summary>
         private bool _isInitInProgress = false;
 
+        /// <summary>
+        /// Incremented for each zone refresh; only the latest refresh may replace ZoneProfile.
+        /// </summary>
+        private int _zoneRefreshVersion;
+
         #endregion
 
         #region Commands declaration
@@ -258,12 +263,9 @@ namespace Talsalia.ViewModel
                     if (!_isInitInProgress)
                     {
                         // The refresh is not awaited, so the setter returns before it finishes.
-                        // ZoneProfile is replaced later from a background task, and errors are
+                        // ZoneProfile is replaced later on the caller's context, and errors are
                         // recorded inside UpdateZoneDetailsAsync.
-                        Task.Run(async () =>
-                        {
-                            await UpdateZoneDetailsAsync();
-                        });
+                        _ = UpdateZoneDetailsAsync();
                     }
                 }
             }
@@ -409,13 +411,14 @@ namespace Talsalia.ViewModel
         {
             try
             {
+                int version = ++_zoneRefreshVersion;
                 var result = await _streetParkingService.GetParkingZoneProfileAsync(
                     Settings.SessionTicket,
                     ZoneProfile.ZoneCode,
                     CurrentCar.CarType);
 
                 // A null or unsuccessful response is ignored silently.
-                if (result != null)
+                if (result != null && version == _zoneRefreshVersion)
                 {
                     if (result.IsSuccessful)
                     {
