@@ -434,6 +434,8 @@ namespace Talsalia.ViewModel
 
             InitText();
 
+            _runPollingTimer = true;
+
             if (IsStartParking)
             {
                 if (IsPassParking)
@@ -457,7 +459,10 @@ namespace Talsalia.ViewModel
                 }
             }
 
-            InitPollingTimer();
+            if (_runPollingTimer)
+            {
+                InitPollingTimer();
+            }
         }
 
         /// <summary>
