@@ -73,13 +73,13 @@ namespace Talsalia.ViewModel
         private void InitTimer()
         {
             _runTimer = true;
-            // Each tick schedules a check off the UI thread. Returning false after _runTimer is
+            // Each tick schedules a check on the UI thread. Returning false after _runTimer is
             // cleared ends the timer.
             Device.StartTimer(TimeSpan.FromSeconds(2), () =>
             {
                 if (_runTimer)
                 {
-                    Task.Factory.StartNew(async () =>
+                    Device.BeginInvokeOnMainThread(async () =>
                     {
                         await UpdateChargingProcess();
                     });
