@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Threading.Tasks;
 using Talsalia.Service.Dto;
 using Talsalia.Service.Interface;
@@ -51,7 +52,7 @@ namespace Talsalia.Service
             {
                 { "ticket", ticket },
                 { "lotId", lotId.ToString() },
-                { "to", $"{to:yyyy-MM-dd HH:mm}" },
+                { "to", to.ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture) },
             };
             if (carId.HasValue)
             {
@@ -59,7 +60,7 @@ namespace Talsalia.Service
             }
             if (from != null)
             {
-                values.Add("from", $"{from.Value:yyyy-MM-dd HH:mm}");
+                values.Add("from", from.Value.ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture));
             }
             if (alertBeforeMins != null)
             {

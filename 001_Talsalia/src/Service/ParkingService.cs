@@ -44,7 +44,7 @@ namespace Talsalia.Service
             {
                 // Minutes are the finest unit sent; seconds are dropped and no time zone is
                 // attached. Without "from" the start time is left to the server.
-                values.Add("from", $"{from.Value:yyyy-MM-dd HH:mm}");
+                values.Add("from", from.Value.ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture));
             }
             // An empty list is left out rather than sent as an empty value. The codes are joined
             // with commas, so 1 and 3 go out as "1,3".
@@ -87,7 +87,7 @@ namespace Talsalia.Service
 
             if (from != null)
             {
-                values.Add("from", $"{from:yyyy-MM-dd HH:mm}");
+                values.Add("from", from.Value.ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture));
             }
             if (requiredServices != null && requiredServices.Count > 0)
             {
@@ -218,7 +218,7 @@ namespace Talsalia.Service
 
             if (from != null)
             {
-                values.Add("from", $"{from:yyyy-MM-dd HH:mm}");
+                values.Add("from", from.Value.ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture));
             }
 
             // The form key is "alertBeforeMin", singular, unlike the parameter name. When no alert
