@@ -15,6 +15,7 @@ namespace Talsalia.Model
         private string _icon;
         private string _timeText;
         private bool _runTimer;
+        private int _timerGeneration;
 
         public string Header
         {
@@ -54,8 +55,11 @@ namespace Talsalia.Model
             }
 
             _runTimer = true;
+            var generation = ++_timerGeneration;
             Device.StartTimer(TimeSpan.FromSeconds(1), () =>
             {
+                if (generation != _timerGeneration)
+                    return false;
                 if (_runTimer)
                 {
                     Update();

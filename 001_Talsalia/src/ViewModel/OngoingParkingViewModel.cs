@@ -44,6 +44,7 @@ namespace Talsalia.ViewModel
 
         bool _isEarlyChechout;
         bool _runTimer;
+        int _timerGeneration;
 
 
         // Create the commands
@@ -414,12 +415,15 @@ namespace Talsalia.ViewModel
         void InitTimer()
         {
             _runTimer = true;
+            var generation = ++_timerGeneration;
 
             // Device.StartTimer keeps firing every second for as long as the callback returns
             // true. Deactivate clears _runTimer, so the timer stops at the next tick rather than
             // immediately.
             Device.StartTimer(TimeSpan.FromSeconds(1), () =>
             {
+                if (generation != _timerGeneration)
+                    return false;
                 UpdateParking();
 
                 return _runTimer;

@@ -47,7 +47,9 @@ namespace Talsalia.ViewModel
         string _estimatedPriceText;
         string _startDateText;
         bool _runElapsedTimeTimer;
+        int _elapsedTimeTimerGeneration;
         bool _runEstimatedPriceTimer;
+        int _estimatedPriceTimerGeneration;
 
         public ICommand FinishParkingCommand { get; private set; }
         public ICommand OpenGateCommand { get; private set; }
@@ -163,8 +165,11 @@ namespace Talsalia.ViewModel
         void InitElapsedTimeTimer()
         {
             _runElapsedTimeTimer = true;
+            var generation = ++_elapsedTimeTimerGeneration;
             Device.StartTimer(TimeSpan.FromSeconds(10), () =>
             {
+                if (generation != _elapsedTimeTimerGeneration)
+                    return false;
                 if (_runElapsedTimeTimer)
                 {
                     UpdateParking();
@@ -177,8 +182,11 @@ namespace Talsalia.ViewModel
         void InitEstimatedPriceTimer()
         {
             _runEstimatedPriceTimer = true;
+            var generation = ++_estimatedPriceTimerGeneration;
             Device.StartTimer(TimeSpan.FromMinutes(1), () =>
             {
+                if (generation != _estimatedPriceTimerGeneration)
+                    return false;
                 if (_runEstimatedPriceTimer)
                 {
                     Task.Factory.StartNew(async () =>

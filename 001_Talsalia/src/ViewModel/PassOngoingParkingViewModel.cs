@@ -41,6 +41,7 @@ namespace Talsalia.ViewModel
         private string _startDateText;
 
         private bool _runElapsedTimeTimer = false;
+        private int _elapsedTimeTimerGeneration;
 
         public ICommand HelpCommand { get; private set; }
         public ICommand HelpOptionsCommand { get; private set; }
@@ -371,11 +372,14 @@ namespace Talsalia.ViewModel
         private void InitElapsedTimeTimer()
         {
             _runElapsedTimeTimer = true;
+            var generation = ++_elapsedTimeTimerGeneration;
 
             // Returning false from the callback is the only way this timer stops, so Deactivate
             // and Cleanup take effect at the next tick, up to 10 seconds later.
             Device.StartTimer(TimeSpan.FromSeconds(10), () =>
             {
+                if (generation != _elapsedTimeTimerGeneration)
+                    return false;
                 if (_runElapsedTimeTimer)
                 {
                     UpdateParking();

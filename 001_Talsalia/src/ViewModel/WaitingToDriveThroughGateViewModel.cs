@@ -26,6 +26,7 @@ namespace Talsalia.ViewModel
         private readonly IPassService _passService;
         private bool _isBusy;
         private bool _runPollingTimer;
+        private int _pollingTimerGeneration;
         private bool _isStartParking;
         private bool _isPassParking;
         private string _driveInOrOutText;
@@ -380,8 +381,11 @@ namespace Talsalia.ViewModel
         private void InitPollingTimer()
         {
             _runPollingTimer = true;
+            var generation = ++_pollingTimerGeneration;
             Device.StartTimer(TimeSpan.FromSeconds(3), () =>
             {
+                if (generation != _pollingTimerGeneration)
+                    return false;
                 if (_runPollingTimer)
                 {
                     // The check is moved off the UI thread. The returned task is not awaited, and

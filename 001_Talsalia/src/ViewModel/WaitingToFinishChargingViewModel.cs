@@ -26,6 +26,7 @@ namespace Talsalia.ViewModel
         private bool _isBusy;
         private long _chargingProcessId;
         private bool _runTimer;
+        private int _timerGeneration;
         private string _errorMessage;
 
         public ICommand SkipCommand { get; private set; }
@@ -73,10 +74,13 @@ namespace Talsalia.ViewModel
         private void InitTimer()
         {
             _runTimer = true;
+            var generation = ++_timerGeneration;
             // Each tick schedules a check on the UI thread. Returning false after _runTimer is
             // cleared ends the timer.
             Device.StartTimer(TimeSpan.FromSeconds(2), () =>
             {
+                if (generation != _timerGeneration)
+                    return false;
                 if (_runTimer)
                 {
                     Device.BeginInvokeOnMainThread(async () =>
