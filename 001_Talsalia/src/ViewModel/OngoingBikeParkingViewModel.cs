@@ -209,9 +209,9 @@ namespace Talsalia.ViewModel
                 var run = _runEstimatedPriceTimer && generation == _estimatedPriceTimerGeneration;
                 if (run)
                 {
-                    // Hands the request to a task so the timer callback returns without waiting on
-                    // the network.
-                    Task.Factory.StartNew(async () =>
+                    // Posts the request to the UI thread, which the price text is bound on, so the
+                    // timer callback returns without waiting on the network.
+                    Device.BeginInvokeOnMainThread(async () =>
                     {
                         await UpdateEstimatedPrice();
                     });

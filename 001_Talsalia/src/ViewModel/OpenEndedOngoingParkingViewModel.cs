@@ -189,7 +189,7 @@ namespace Talsalia.ViewModel
                     return false;
                 if (_runEstimatedPriceTimer)
                 {
-                    Task.Factory.StartNew(async () =>
+                    Device.BeginInvokeOnMainThread(async () =>
                     {
                         await UpdateEstimatedPrice();
                     });

@@ -157,8 +157,7 @@ namespace Talsalia.ViewModel
                             // Polling is stopped before any navigation, so later ticks return
                             // false and the timer ends.
                             _runPollingTimer = false;
-                            // This method runs on a thread-pool task started by the timer, so
-                            // navigation has to be marshalled to the main thread.
+                            // Navigation is posted to the main thread, after this check's own work.
                             Device.BeginInvokeOnMainThread(async () =>
                             {
                                 await _navigationService.PopToRootAsync();
@@ -388,9 +387,9 @@ namespace Talsalia.ViewModel
                     return false;
                 if (_runPollingTimer)
                 {
-                    // The check is moved off the UI thread. The returned task is not awaited, and
-                    // each check catches its own exceptions.
-                    Task.Factory.StartNew(async () =>
+                    // The check is posted to the UI thread and not awaited, and each check catches
+                    // its own exceptions.
+                    Device.BeginInvokeOnMainThread(async () =>
                     {
                         if (IsStartParking)
                         {
