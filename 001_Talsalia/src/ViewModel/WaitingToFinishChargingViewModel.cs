@@ -122,7 +122,7 @@ namespace Talsalia.ViewModel
 
 
                             var result = await _chargerService.GetChargingProcessStatus(Settings.SessionTicket, ChargingProcessId);
-                            if (result.IsSuccessful)
+                            if (result != null && result.IsSuccessful)
                             {
                                 ViewModelLocator.ResetViewModel<ChargingDetailsViewModel>();
                                 var vm = SimpleIoc.Default.GetInstance<ChargingDetailsViewModel>();
