@@ -32,6 +32,7 @@ namespace Talsalia.ViewModel
         private readonly IProfileService _profileService;
         private bool _isBusy;
         private bool _isListLoading;
+        private int _loadVersion;
         private ObservableCollection<GroupedMyBookingsItemRowModel> _myBookingsItems;
         private bool _hasBookings;
         private string _loadingInProgressText;
@@ -129,6 +130,7 @@ namespace Talsalia.ViewModel
             {
                 LongName = TalsaliaResources.History
             };
+            var version = ++_loadVersion;
 
             try
             {
@@ -143,6 +145,9 @@ namespace Talsalia.ViewModel
                 MyBookingsItems.Clear();
 
                 var data = await _parkingService.GetReservationsAndPassesAsync(Settings.SessionTicket);
+                // A newer load has started meanwhile; only that one fills the list.
+                if (version != _loadVersion)
+                    return;
                 // A null response is treated as an empty list. The finally block still clears the
                 // busy flags after this early return.
                 if (data == null)
@@ -257,15 +262,19 @@ namespace Talsalia.ViewModel
             {
                 // HasBookings stays false, as it was set at the start of the load, so the failure
                 // text is what the screen shows.
-                LoadingInProgressText = TalsaliaResources.FailedToLoadBookingsLabelText;
+                if (version == _loadVersion)
+                    LoadingInProgressText = TalsaliaResources.FailedToLoadBookingsLabelText;
                 Crashes.TrackError(ex);
             }
             finally
             {
                 // This runs on every path, including the early return and the exception path, so
                 // the list never stays marked as loading.
-                IsBusy = false;
-                IsListLoading = false;
+                if (version == _loadVersion)
+                {
+                    IsBusy = false;
+                    IsListLoading = false;
+                }
             }
         }
 
