@@ -23,10 +23,10 @@ namespace Android.StandIn
         TimeSpan lastWork;
         int operations;
 
-        internal int Thread = Environment.CurrentManagedThreadId;
+        internal int ThreadId = Environment.CurrentManagedThreadId;
         internal readonly LoopTicker Ticker = new LoopTicker();
 
-        public bool IsInvokeRequired => Environment.CurrentManagedThreadId != Thread;
+        public bool IsInvokeRequired => Environment.CurrentManagedThreadId != ThreadId;
         internal int Operations => Volatile.Read(ref operations);
 
         internal bool HasWork

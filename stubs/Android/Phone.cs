@@ -416,7 +416,7 @@ notification [n] | press <n> <button> | launch | sleep | resume | wait <seconds>
             if (depth++ > 0)
                 return;
             saved = SynchronizationContext.Current;
-            Looper.Thread = Environment.CurrentManagedThreadId;
+            Looper.ThreadId = Environment.CurrentManagedThreadId;
             SynchronizationContext.SetSynchronizationContext(Looper);
         }
 

@@ -242,38 +242,38 @@ namespace TalsaliaServer
 
         static string Normalize(string plate) => new string((plate ?? "").Where(char.IsLetterOrDigit).ToArray());
 
-        static object Register(State s, RegistrationRequest q, bool oauth)
+        static object Register(State s, RegistrationRequest request, bool oauth)
         {
-            var errors = ValidatePerson(s, null, q.Email, q.FirstName, q.LastName, q.PhoneNumber);
+            var errors = ValidatePerson(s, null, request.Email, request.FirstName, request.LastName, request.PhoneNumber);
             if (oauth)
             {
-                if (q.OAuthProvider != "facebook" && q.OAuthProvider != "apple" || string.IsNullOrEmpty(q.OAuthUserId)) errors.Add(Errors.Authentication);
-                else if (s.Users.Any(u => u.OAuthProvider == q.OAuthProvider && u.OAuthUserId == q.OAuthUserId)) errors.Add("error_oauth_duplicate");
+                if (request.OAuthProvider != "facebook" && request.OAuthProvider != "apple" || string.IsNullOrEmpty(request.OAuthUserId)) errors.Add(Errors.Authentication);
+                else if (s.Users.Any(u => u.OAuthProvider == request.OAuthProvider && u.OAuthUserId == request.OAuthUserId)) errors.Add("error_oauth_duplicate");
             }
-            else if (string.IsNullOrEmpty(q.Password)) errors.Add("error_password_required");
-            var country = string.IsNullOrEmpty(q.PlateCountry) ? s.Seed.PlateCountries.FirstOrDefault() : q.PlateCountry;
-            if (q.WithVehicle && PlateError(s, null, q.PlateNumber, country) is string plateError) errors.Add(plateError);
+            else if (string.IsNullOrEmpty(request.Password)) errors.Add("error_password_required");
+            var country = string.IsNullOrEmpty(request.PlateCountry) ? s.Seed.PlateCountries.FirstOrDefault() : request.PlateCountry;
+            if (request.WithVehicle && PlateError(s, null, request.PlateNumber, country) is string plateError) errors.Add(plateError);
 
             var user = new User
             {
-                Number = s.NextId(), Email = q.Email, Password = oauth ? null : q.Password, FirstName = q.FirstName, LastName = q.LastName,
-                Phone = q.PhoneNumber, Language = string.IsNullOrEmpty(q.Language) ? "en" : q.Language,
-                Marketing = q.MarketingMessagingEnabled, Information = q.TalsaliaInformationMessagingEnabled,
-                Instant = q.InstantParkingEnabled, TosVersion = s.Settings.TermsVersion, PrivacyVersion = s.Settings.PrivacyVersion
+                Number = s.NextId(), Email = request.Email, Password = oauth ? null : request.Password, FirstName = request.FirstName, LastName = request.LastName,
+                Phone = request.PhoneNumber, Language = string.IsNullOrEmpty(request.Language) ? "en" : request.Language,
+                Marketing = request.MarketingMessagingEnabled, Information = request.TalsaliaInformationMessagingEnabled,
+                Instant = request.InstantParkingEnabled, TosVersion = s.Settings.TermsVersion, PrivacyVersion = s.Settings.PrivacyVersion
             };
             if (oauth)
             {
-                user.OAuthProvider = q.OAuthProvider;
-                user.OAuthUserId = q.OAuthUserId;
-                if (q.OAuthProvider == "apple") user.AppleAccessToken = "apple-" + Guid.NewGuid().ToString("N");
+                user.OAuthProvider = request.OAuthProvider;
+                user.OAuthUserId = request.OAuthUserId;
+                if (request.OAuthProvider == "apple") user.AppleAccessToken = "apple-" + Guid.NewGuid().ToString("N");
             }
             // The coupon is checked last, so a failed registration counts no invitation.
-            if (errors.Count == 0 && !string.IsNullOrWhiteSpace(q.CouponCode) && AddCoupon(s, user, q.CouponCode.Trim()) is string couponError) errors.Add(couponError);
+            if (errors.Count == 0 && !string.IsNullOrWhiteSpace(request.CouponCode) && AddCoupon(s, user, request.CouponCode.Trim()) is string couponError) errors.Add(couponError);
             if (errors.Count > 0) return new { ticket = (string)null, userId = (string)null, errors, coupons = new List<object>() };
 
-            if (q.WithVehicle)
+            if (request.WithVehicle)
             {
-                var car = new Car { Id = s.NextId(), Plate = q.PlateNumber, Country = country, Type = q.CarType };
+                var car = new Car { Id = s.NextId(), Plate = request.PlateNumber, Country = country, Type = request.CarType };
                 user.Cars.Add(car);
                 user.CurrentCarId = car.Id;
             }
@@ -324,29 +324,29 @@ namespace TalsaliaServer
             || s.StreetParkings.Any(p => p.User == user && p.End == null)
             || s.ChargingProcesses.Any(c => c.User == user && c.Completed == null);
 
-        static object SavePayment(State s, User user, PaymentSaveRequest q)
+        static object SavePayment(State s, User user, PaymentSaveRequest request)
         {
             var errors = new List<string>();
-            var keep = (q.BankCards ?? new List<CardDto>()).Select(c => c.BankCardInfoId).ToHashSet();
+            var keep = (request.BankCards ?? new List<CardDto>()).Select(c => c.BankCardInfoId).ToHashSet();
             if (user.Cards.Any(c => !keep.Contains(c.Id)) && !user.Cards.Any(c => keep.Contains(c.Id)) && HasRunning(s, user))
                 errors.Add("error_bankcard_not_deletable");
-            if (q.PaymentMode == PaymentMode.COMPANY && user.CompanyId == null) errors.Add("error_no_company_member");
+            if (request.PaymentMode == PaymentMode.COMPANY && user.CompanyId == null) errors.Add("error_no_company_member");
             if (errors.Count > 0) return new { errors, success = false };
 
             user.Cards.RemoveAll(c => !keep.Contains(c.Id));
-            user.CurrentCardId = user.Cards.Any(c => c.Id == q.CurrentBankCardId) ? q.CurrentBankCardId : user.Cards.FirstOrDefault()?.Id;
-            user.InvoiceRequired = q.InvoiceRequired;
-            user.BillingName = q.BillingCompanyName;
-            user.BillingTax = q.BillingTaxNumber;
-            user.BillingAddress = q.BillingCompanyAddress;
-            user.PaymentMode = q.PaymentMode;
+            user.CurrentCardId = user.Cards.Any(c => c.Id == request.CurrentBankCardId) ? request.CurrentBankCardId : user.Cards.FirstOrDefault()?.Id;
+            user.InvoiceRequired = request.InvoiceRequired;
+            user.BillingName = request.BillingCompanyName;
+            user.BillingTax = request.BillingTaxNumber;
+            user.BillingAddress = request.BillingCompanyAddress;
+            user.PaymentMode = request.PaymentMode;
             return new { errors, success = true };
         }
 
-        static object SaveCars(State s, User user, CarsSaveRequest q)
+        static object SaveCars(State s, User user, CarsSaveRequest request)
         {
             var errors = new List<string>();
-            var cars = q.Cars ?? new List<CarDto>();
+            var cars = request.Cars ?? new List<CarDto>();
             foreach (var car in cars)
             {
                 if (PlateError(s, user, car.LicensePlate, car.LicensePlateCountry) is string plateError) errors.Add(plateError);
@@ -359,8 +359,8 @@ namespace TalsaliaServer
 
             user.Cars = cars.Select(c => user.Cars.FirstOrDefault(old => old.Id == c.CarId && c.CarId != 0) is Car old
                 ? Update(old, c) : Update(new Car { Id = s.NextId() }, c)).ToList();
-            user.CurrentCarId = user.Cars.Any(c => c.Id == q.CurrentCarId) ? q.CurrentCarId : user.Cars.FirstOrDefault()?.Id;
-            user.Instant = q.InstantParkingEnabled;
+            user.CurrentCarId = user.Cars.Any(c => c.Id == request.CurrentCarId) ? request.CurrentCarId : user.Cars.FirstOrDefault()?.Id;
+            user.Instant = request.InstantParkingEnabled;
             return new { errors, success = true };
         }
 

@@ -392,8 +392,8 @@ namespace TalsaliaServer
             var to = Array.IndexOf(DayNames, parts[^1]);
             var d = (int)day;
             // Monday-based, so "Mon-Sun" covers the whole week.
-            int M(int x) => (x + 6) % 7;
-            return M(from) <= M(d) && M(d) <= M(to);
+            int MondayBased(int weekday) => (weekday + 6) % 7;
+            return MondayBased(from) <= MondayBased(d) && MondayBased(d) <= MondayBased(to);
         }
 
         /// <summary>The opening period ("07:00-22:00") of a day as times on that day; null when closed.</summary>

@@ -308,15 +308,15 @@ namespace TalsaliaServer
         static Position Pick(State s, Lot lot, DateTime from, DateTime to, List<int> services) =>
             s.FreePositions(lot, from, to, Kind(lot)).OrderBy(p => p.Kind == "charger" ? 1 : 0).FirstOrDefault(p => !services.Contains(1) || p.Kind == "charger");
 
-        public static string Image(string b, Lot lot) => $"{b}images/lot-{lot.Id}.png";
+        public static string Image(string baseUrl, Lot lot) => $"{baseUrl}images/lot-{lot.Id}.png";
 
-        public static object LotDto(State s, string b, Lot lot, int openPositions, float? estimatedPrice) => new
+        public static object LotDto(State s, string baseUrl, Lot lot, int openPositions, float? estimatedPrice) => new
         {
             id = lot.Id, name = lot.Name, address = Dto.Address(lot), openPositions,
             totalPositions = lot.Positions.Count(p => p.Kind == Kind(lot) || Kind(lot) == "car" && p.Kind == "charger"),
-            estimatedPrice, lowestHourlyPrice = lot.HourlyRate, rating = lot.Rating, defaultImage = Image(b, lot),
-            availableServices = lot.Services.Select(id => new { id, name = s.Seed.Services.FirstOrDefault(x => x.Id == id)?.Name, iconUrl = $"{b}images/service-{id}.png" }),
-            type = lot.Type, freeMins = lot.FreeMins, description = lot.Description, logoImage = $"{b}images/logo.png",
+            estimatedPrice, lowestHourlyPrice = lot.HourlyRate, rating = lot.Rating, defaultImage = Image(baseUrl, lot),
+            availableServices = lot.Services.Select(id => new { id, name = s.Seed.Services.FirstOrDefault(x => x.Id == id)?.Name, iconUrl = $"{baseUrl}images/service-{id}.png" }),
+            type = lot.Type, freeMins = lot.FreeMins, description = lot.Description, logoImage = $"{baseUrl}images/logo.png",
             promoText = lot.PromoText, promoLink = lot.PromoLink, gateAvailable = lot.Gates.Count > 0,
             chargerIntegrationAvailable = s.Seed.Chargers.Any(c => c.LotId == lot.Id), bikeIntegrationAvailable = lot.BikeIntegration,
             passesAvailable = s.Seed.Passes.Any(p => p.LotId == lot.Id), onlyWithPass = lot.OnlyWithPass,
@@ -328,9 +328,9 @@ namespace TalsaliaServer
             ratingEnabled = lot.RatingEnabled
         };
 
-        static object PositionDto(string b, Lot lot, Position p, float? estimatedPrice) => p == null ? null : new
+        static object PositionDto(string baseUrl, Lot lot, Position p, float? estimatedPrice) => p == null ? null : new
         {
-            id = p.Id, identification = p.Identification, defaultImage = $"{b}images/position-{p.Id}.png", floor = p.Floor, estimatedPrice, pricingType = lot.PricingType
+            id = p.Id, identification = p.Identification, defaultImage = $"{baseUrl}images/position-{p.Id}.png", floor = p.Floor, estimatedPrice, pricingType = lot.PricingType
         };
 
         static IEnumerable<object> PriceInfo(Lot lot) => PriceInfoHours.Select(h => new { numberOfHours = h, estimatedPrice = State.Price(lot, h * 60) });
@@ -438,10 +438,10 @@ namespace TalsaliaServer
             ["totalGrossPrice"] = x.TotalGrossPrice, ["passId"] = x.PassId, ["paymentMode"] = x.PaymentMode, ["company"] = Dto.Company(x.Company)
         };
 
-        static object Details(string b, Reservation x)
+        static object Details(string baseUrl, Reservation x)
         {
             var d = Base(x);
-            d["parkingLotDefaultImage"] = Image(b, x.Lot);
+            d["parkingLotDefaultImage"] = Image(baseUrl, x.Lot);
             d["estimatedPrice"] = Estimated(x);
             d["realPrice"] = x.End != null || x.Cancelled != null ? x.TotalGrossPrice : null;
             d["alertBeforeMin"] = x.AlertBeforeMin;
@@ -453,10 +453,10 @@ namespace TalsaliaServer
             return d;
         }
 
-        static object OpenEndedDetails(State s, string b, Reservation x)
+        static object OpenEndedDetails(State s, string baseUrl, Reservation x)
         {
             var d = Base(x);
-            d["parkingLotDefaultImage"] = Image(b, x.Lot);
+            d["parkingLotDefaultImage"] = Image(baseUrl, x.Lot);
             d["realPrice"] = x.End != null ? x.TotalGrossPrice : null;
             d["serviceFee"] = x.Lot.ServiceFee;
             d["ratingEnabled"] = x.Lot.RatingEnabled;

@@ -115,10 +115,10 @@ namespace TalsaliaServer
             };
         }
 
-        public static object PassDto(State s, string b, Pass p) => new
+        public static object PassDto(State s, string baseUrl, Pass p) => new
         {
             passId = p.Id, parkingLotId = p.Lot.Id, parkingLotName = p.Lot.Name, parkingLotAddress = Dto.Address(p.Lot),
-            parkingLotImage = ParkingApi.Image(b, p.Lot), positionId = (long?)null, positionIdentification = (string)null,
+            parkingLotImage = ParkingApi.Image(baseUrl, p.Lot), positionId = (long?)null, positionIdentification = (string)null,
             validFrom = p.ValidFrom, validTo = p.ValidTo, iconFileName = p.Icon, disabled = p.ValidTo <= s.Now, pinnedDate = p.Pinned,
             unlimitedEntrance = p.Offer.UnlimitedEntrance, passUsageRestriction = p.Offer.Restriction,
             usageRestrictionFromHour = p.Offer.FromHour, usageRestrictionToHour = p.Offer.ToHour, company = Dto.Company(p.Company)
