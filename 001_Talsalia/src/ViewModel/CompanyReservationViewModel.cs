@@ -349,8 +349,7 @@ namespace Talsalia.ViewModel
         public DateTime PlannedArrivalDateTime
         {
             get {
-                var dt = PlannedArrivalDate.Date;
-                return dt.AddMinutes(PlannedArrivalTime.TotalMinutes);
+                return PlannedArrivalDate.Date.AddMinutes(PlannedArrivalTime.TotalMinutes);
             }
         }
 
@@ -358,8 +357,7 @@ namespace Talsalia.ViewModel
         {
             get
             {
-                var dt = PlannedDepartureDate.Date;
-                return dt.AddMinutes(PlannedDepartureTime.TotalMinutes);
+                return PlannedDepartureDate.Date.AddMinutes(PlannedDepartureTime.TotalMinutes);
             }
         }
 

@@ -116,7 +116,7 @@ namespace Talsalia.ViewModel
             ResourceSet resourceSet = rManager.GetResourceSet(System.Globalization.CultureInfo.CurrentUICulture, true, true);
             foreach (KeyValuePair<string, string> entry in LicensePlateCodes.Codes)
             {
-                result.Add(new LicensePlateCountryItemModel(entry.Value.ToString(), resourceSet.GetString(entry.Key)));
+                result.Add(new LicensePlateCountryItemModel(entry.Value, resourceSet.GetString(entry.Key)));
             }
             return result;
         }

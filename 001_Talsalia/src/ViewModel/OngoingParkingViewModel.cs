@@ -380,7 +380,7 @@ namespace Talsalia.ViewModel
 
                     // The label is the lot name followed by its address line in parentheses.
                     var addressString = $"{ReservationData.ParkingLotName} ({ReservationData.ParkingLotAddress.AddressLine})";
-                    var success = await CrossExternalMaps.Current.NavigateTo(
+                    await CrossExternalMaps.Current.NavigateTo(
                         addressString,
                         ReservationData.ParkingLotAddress.GeoLat.Value,
                         ReservationData.ParkingLotAddress.GeoLng.Value);
@@ -441,10 +441,10 @@ namespace Talsalia.ViewModel
             // planned duration in time spans
             if (now < ReservationData.PlannedEnd)
             {
-                var plannedDurationLeft = ReservationData.PlannedEnd.Subtract(ReservationData.Start.Value);
+                var plannedDuration = ReservationData.PlannedEnd.Subtract(ReservationData.Start.Value);
                 var alreadyElapsed = now.Subtract(ReservationData.Start.Value);
 
-                ParkingTimeElapsedPercentage = (float)alreadyElapsed.TotalMinutes / (float)plannedDurationLeft.TotalMinutes * 100.0f;
+                ParkingTimeElapsedPercentage = (float)alreadyElapsed.TotalMinutes / (float)plannedDuration.TotalMinutes * 100.0f;
             }
             else
             {

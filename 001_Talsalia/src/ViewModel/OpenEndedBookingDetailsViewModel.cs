@@ -248,7 +248,7 @@ namespace Talsalia.ViewModel
                     IsBusy = true;
 
                     var addressString = $"{ReservationData.ParkingLotName} ({ReservationData.ParkingLotAddress.AddressLine})";
-                    var success = await CrossExternalMaps.Current.NavigateTo(
+                    await CrossExternalMaps.Current.NavigateTo(
                         addressString,
                         ReservationData.ParkingLotAddress.GeoLat.Value,
                         ReservationData.ParkingLotAddress.GeoLng.Value);

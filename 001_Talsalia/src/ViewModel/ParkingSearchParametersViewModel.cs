@@ -67,7 +67,7 @@ namespace Talsalia.ViewModel
             // The backing fields already hold 0, so setting the mode and the start option raises
             // nothing. Only the end option of 60 runs its update and validation.
             SearchMode = OPEN_ENDED_SEARCH_MODE;
-            SelectedStartOption = 0;
+            SelectedStartOption = NOW_IN_MINS;
             SelectedEndOption = 60;
             IsCustomStartDateSelected = false;
             IsCustomEndDateSelected = false;

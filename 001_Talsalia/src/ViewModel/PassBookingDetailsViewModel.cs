@@ -271,7 +271,7 @@ namespace Talsalia.ViewModel
                     // This is the label passed to the maps app. For example, name "P1" and address
                     // line "Gate A" give "P1 (Gate A)".
                     var addressString = string.Format("{0} ({1})", this.ReservationData.ParkingLotName, this.ReservationData.ParkingLotAddress.AddressLine);
-                    var success = await CrossExternalMaps.Current.NavigateTo(addressString, this.ReservationData.ParkingLotAddress.GeoLat.Value, this.ReservationData.ParkingLotAddress.GeoLng.Value, NavigationType.Default);
+                    await CrossExternalMaps.Current.NavigateTo(addressString, this.ReservationData.ParkingLotAddress.GeoLat.Value, this.ReservationData.ParkingLotAddress.GeoLng.Value, NavigationType.Default);
                 }
             }
             catch (Exception ex)

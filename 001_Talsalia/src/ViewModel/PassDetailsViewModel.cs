@@ -277,7 +277,7 @@ namespace Talsalia.ViewModel
                     IsBusy = true;
 
                     var addressString = string.Format("{0} ({1})", this.PassData.ParkingLotName, this.PassData.ParkingLotAddress.AddressLine);
-                    var success = await CrossExternalMaps.Current.NavigateTo(addressString, this.PassData.ParkingLotAddress.GeoLat.Value, this.PassData.ParkingLotAddress.GeoLng.Value, NavigationType.Default);
+                    await CrossExternalMaps.Current.NavigateTo(addressString, this.PassData.ParkingLotAddress.GeoLat.Value, this.PassData.ParkingLotAddress.GeoLng.Value, NavigationType.Default);
                 }
             }
             catch (Exception ex)

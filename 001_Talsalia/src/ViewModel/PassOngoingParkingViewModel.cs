@@ -323,14 +323,10 @@ namespace Talsalia.ViewModel
                     // With name "Central" and address "Main St 1" the label is "Central (Main St
                     // 1)".
                     string addressString = $"{ReservationData.ParkingLotName} ({ReservationData.ParkingLotAddress.AddressLine})";
-                    bool success = await CrossExternalMaps.Current.NavigateTo(addressString,
+                    await CrossExternalMaps.Current.NavigateTo(addressString,
                         ReservationData.ParkingLotAddress.GeoLat.Value,
                         ReservationData.ParkingLotAddress.GeoLng.Value,
                         Plugin.ExternalMaps.Abstractions.NavigationType.Default);
-
-                    if (!success)
-                    {
-                    }
                 }
             }
             catch (Exception ex)

@@ -56,12 +56,12 @@ namespace Talsalia.ViewModel
 
         private void OpenLocalizedUrlAction(string url)
         {
-            var d = new Dictionary<string, string>
+            var eventData = new Dictionary<string, string>
             {
                 { "Url", url }
             };
 
-            Analytics.TrackEvent("SettingsLegal.Url", d);
+            Analytics.TrackEvent("SettingsLegal.Url", eventData);
 
             string destinationUrl = string.Empty;
 

@@ -143,11 +143,11 @@ namespace Talsalia.ViewModel
 
         private async void GoToDetailsAction(string category)
         {
-            var d = new Dictionary<string, string>
+            var eventData = new Dictionary<string, string>
             {
                 { "Category", category }
             };
-            Analytics.TrackEvent(AppCenterMessages.SettingsMainDetail, d);
+            Analytics.TrackEvent(AppCenterMessages.SettingsMainDetail, eventData);
 
             if (IsBusy)
                 return;
@@ -244,12 +244,12 @@ namespace Talsalia.ViewModel
         /// </summary>
         private void MessageUsOnFacebookAction()
         {
-            var d = new Dictionary<string, string>
+            var eventData = new Dictionary<string, string>
             {
                 { "Url", Settings.MessengerUrl }
             };
 
-            Analytics.TrackEvent("SettingsAbout.Url", d);
+            Analytics.TrackEvent("SettingsAbout.Url", eventData);
 
             try
             {

@@ -107,9 +107,9 @@ namespace Talsalia.ViewModel
                 {
                     isModal = _navigationService.IsModal("StreetParkingDetailsPage");
                 }
-                catch (Exception e2)
+                catch (Exception ex)
                 {
-                    Crashes.TrackError(e2);
+                    Crashes.TrackError(ex);
                 }
 
                 return isModal;

@@ -312,7 +312,7 @@ namespace Talsalia.ViewModel
                     // Slider position 110 means "pick a date and time". Only there is a reminder
                     // date kept. Every other position clears the date, so ReminderDateTime becomes
                     // null. The comparison is exact, so the slider must land on 110 exactly.
-                    if (SliderValue == Math.Round(110d))
+                    if (SliderValue == 110d)
                     {
                         ReminderDateEnabled = true;
 
@@ -387,12 +387,10 @@ namespace Talsalia.ViewModel
                 // The time of day is added as minutes onto the chosen date's midnight. For
                 // example, date D with 14:30 gives D at 14:30. Without a date the result is null,
                 // whatever ReminderTime holds.
-                DateTime? time =
+                return
                     ReminderDate.HasValue ?
                     new DateTime?(ReminderDate.Value.Date.AddMinutes(ReminderTime.TotalMinutes)) :
                     null;
-
-                return time;
             }
         }
 
@@ -491,14 +489,14 @@ namespace Talsalia.ViewModel
                 // Updating car
                 if (dto.AvailableCars != null && dto.AvailableCars.Count > 0)
                 {
-                    foreach (var d in dto.AvailableCars)
+                    foreach (var car in dto.AvailableCars)
                     {
                         CarList.Add(new Car
                         {
-                            CarId = d.CarId,
-                            CarType = d.CarType,
-                            LicensePlate = d.LicensePlate,
-                            LicensePlateCountry = d.LicensePlateCountry
+                            CarId = car.CarId,
+                            CarType = car.CarType,
+                            LicensePlate = car.LicensePlate,
+                            LicensePlateCountry = car.LicensePlateCountry
                         });
                     }
 
@@ -870,11 +868,10 @@ namespace Talsalia.ViewModel
             // This is the counterpart of GetOngoingReminderMinutes. Minutes exist only at 32.5, 55
             // or 77.5 and a date only at 110, so at most one of the two reminder values sent to
             // StartParkingAsync is non-null.
-            DateTime? reminder =
+            return
                 SliderValue == 110d ?
                 ReminderDateTime :
                 null;
-            return reminder;
         }
 
         #endregion

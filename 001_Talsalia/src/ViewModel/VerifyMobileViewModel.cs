@@ -271,12 +271,12 @@ namespace Talsalia.ViewModel
                 // The session must be active before Settings.SessionTicket is used. If the
                 // auto-login also fails, nothing is requested, no dialog is shown, and IsBusy is
                 // reset.
-                bool isLoggedInAsync = await App.IsLoggedInAsync();
+                bool isLoggedIn = await App.IsLoggedInAsync();
 
-                if (!isLoggedInAsync)
-                    isLoggedInAsync = await App.AutoLoginAsync();
+                if (!isLoggedIn)
+                    isLoggedIn = await App.AutoLoginAsync();
 
-                if (isLoggedInAsync)
+                if (isLoggedIn)
                 {
                     var requestSuccess = await _profileService.RequestNewPhoneVerificationCodeAsync(Settings.SessionTicket);
 

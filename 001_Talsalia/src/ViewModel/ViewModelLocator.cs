@@ -779,7 +779,7 @@ namespace Talsalia.ViewModel
         /// </summary>
         private static XamarinDialogService BuildDialogService()
         {
-            var dialogService = new XamarinDialogService(() => {
+            return new XamarinDialogService(() => {
 
                 Xamarin.Forms.Page mainPage;
 
@@ -797,8 +797,6 @@ namespace Talsalia.ViewModel
 
                 return mainPage;
             });
-
-            return dialogService;
         }
     }
 }

@@ -87,16 +87,16 @@ namespace Talsalia.ViewModel
         {
             get
             {
-                bool value = false;
+                bool isModal = false;
                 try
                 {
-                    value = _navigationService.IsModal("WaitingToDriveThroughGatePage");
+                    isModal = _navigationService.IsModal("WaitingToDriveThroughGatePage");
                 }
                 catch (Exception e)
                 {
                     Crashes.TrackError(e);
                 }
-                return value;
+                return isModal;
             }
         }
 
