@@ -96,7 +96,7 @@ namespace Talsalia
                         var notificationHubService = SimpleIoc.Default.GetInstance<INotificationHubService>();
                         // The task is started without being awaited, so logout goes on while
                         // unregistration runs. UserId is read before CleanPersonalInfo clears it.
-                        var awaitedTask = notificationHubService.UnRegisterAsync(Settings.UserId);
+                        var unregistrationTask = notificationHubService.UnRegisterAsync(Settings.UserId);
                     }
 
                     Settings.CleanPersonalInfo();
@@ -240,7 +240,7 @@ namespace Talsalia
 
             if (!string.IsNullOrEmpty(reservationId))
             {
-                var talsaliaService = SimpleIoc.Default.GetInstance<IParkingService>();
+                var parkingService = SimpleIoc.Default.GetInstance<IParkingService>();
                 var dialogService = SimpleIoc.Default.GetInstance<IDialogService>();
 
                 var isLoggedIn = await IsLoggedInAsync();
@@ -253,7 +253,7 @@ namespace Talsalia
                 {
                     try
                     {
-                        var result = await talsaliaService.AcceptGuestReservation(Settings.SessionTicket, reservationId);
+                        var result = await parkingService.AcceptGuestReservation(Settings.SessionTicket, reservationId);
                         if (result.IsSuccessful)
                         {
                             await dialogService.ShowMessage(Resource.TalsaliaResources.AcceptGuestReservationSuccessMessage, Resource.TalsaliaResources.InformationText);

@@ -14,13 +14,13 @@ namespace Talsalia.Helpers {
         public static void RaiseCanExecuteChangedOnCommand(this ICommand command) {
             //the following check is here to be able to mock Command in unit tests because the mock Framework (Moq) 
             //does not support mocking of abstract class and sealed classes like RelayCommand
-            var command1 = command as RelayCommand;
+            var relayCommand = command as RelayCommand;
             // Only RelayCommand instances are raised; any other ICommand is ignored without error.
-            if (command1 != null) {
+            if (relayCommand != null) {
                 // Posted to the main thread, so this may be called from background threads; it
                 // returns before handlers run.
                 Device.BeginInvokeOnMainThread(() => {
-                    command1.RaiseCanExecuteChanged();
+                    relayCommand.RaiseCanExecuteChanged();
                 });
             }
         }

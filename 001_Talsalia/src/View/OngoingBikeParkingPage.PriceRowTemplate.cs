@@ -15,7 +15,7 @@ namespace Talsalia.View
         /// Builds the row template for the price list; each row binds to its own item, which must
         /// expose NumberOfHoursText and EstimatedPrice.
         /// </summary>
-        DataTemplate SettingsBlock()
+        DataTemplate PriceRowTemplate()
         {
             return new DataTemplate(() =>
             {

@@ -342,7 +342,7 @@ namespace Talsalia.View
                 HorizontalOptions = LayoutOptions.FillAndExpand
             };
             PriceList.SetBinding(BindableLayout.ItemsSourceProperty, new Binding("ReservationDetails.Pricing"));
-            BindableLayout.SetItemTemplate(PriceList, SettingsBlock());
+            BindableLayout.SetItemTemplate(PriceList, PriceRowTemplate());
             content.Children.Add(PriceList);
 
             // Service fee

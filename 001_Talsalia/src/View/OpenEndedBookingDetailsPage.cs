@@ -70,14 +70,14 @@ namespace Talsalia.View
             lotInfoBoxGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
             lotInfoBoxGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
 
-            var navParkingLotSl1 = new StackLayout
+            var navigationStack = new StackLayout
             {
                 Spacing = 2,
                 VerticalOptions = LayoutOptions.CenterAndExpand,
                 HorizontalOptions = LayoutOptions.CenterAndExpand
             };
-            Grid.SetColumn(navParkingLotSl1, 0);
-            navParkingLotSl1.SetBinding(VisualElement.IsVisibleProperty, new Binding("ReservationData.ParkingLotAddress.HasGeoLocation"));
+            Grid.SetColumn(navigationStack, 0);
+            navigationStack.SetBinding(VisualElement.IsVisibleProperty, new Binding("ReservationData.ParkingLotAddress.HasGeoLocation"));
 
             NavigationImage = new Image
             {
@@ -85,7 +85,7 @@ namespace Talsalia.View
                 Source = ImageSource.FromFile("navigation_circle.png")
             };
             NavigationImage.GestureRecognizers.Add(CreateNavigateTapRecognizer());
-            navParkingLotSl1.Children.Add(NavigationImage);
+            navigationStack.Children.Add(NavigationImage);
 
             var navigationInstructionsFrame = new ExtendedFrame
             {
@@ -97,7 +97,7 @@ namespace Talsalia.View
             navigationInstructionsFrame.SetValue(ExtendedFrame.CornerRadiusProperty, 3f);
             navigationInstructionsFrame.GestureRecognizers.Add(CreateNavigateTapRecognizer());
 
-            var lblNavigate1 = new Label
+            var navigationLabel = new Label
             {
                 Text = TalsaliaResources.NavigationLabelText,
                 FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label)),
@@ -106,9 +106,9 @@ namespace Talsalia.View
                 FontAttributes = FontAttributes.Bold,
                 TextColor = Color.White
             };
-            navigationInstructionsFrame.SetValue(ContentView.ContentProperty, lblNavigate1);
-            navParkingLotSl1.Children.Add(navigationInstructionsFrame);
-            lotInfoBoxGrid.Children.Add(navParkingLotSl1);
+            navigationInstructionsFrame.SetValue(ContentView.ContentProperty, navigationLabel);
+            navigationStack.Children.Add(navigationInstructionsFrame);
+            lotInfoBoxGrid.Children.Add(navigationStack);
 
             var parkingLotNameSl = new StackLayout
             {
@@ -127,13 +127,13 @@ namespace Talsalia.View
             lotNameLbl.SetBinding(Label.TextProperty, new Binding("ReservationData.ParkingLotName"));
             parkingLotNameSl.Children.Add(lotNameLbl);
 
-            var geocoderAddressLbl = new Label
+            var lotAddressLabel = new Label
             {
                 FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
                 TextColor = Color.White
             };
-            geocoderAddressLbl.SetBinding(Label.TextProperty, new Binding("ReservationData.ParkingLotAddress.FormattedAddress"));
-            parkingLotNameSl.Children.Add(geocoderAddressLbl);
+            lotAddressLabel.SetBinding(Label.TextProperty, new Binding("ReservationData.ParkingLotAddress.FormattedAddress"));
+            parkingLotNameSl.Children.Add(lotAddressLabel);
             lotInfoBoxGrid.Children.Add(parkingLotNameSl);
 
             headerLayout.Children.Add(lotInfoBoxGrid);
@@ -150,13 +150,13 @@ namespace Talsalia.View
             };
             ratingSectionSl.SetBinding(VisualElement.IsVisibleProperty, new Binding("ReservationData.IsRatingEnabled"));
 
-            var graydSl = new StackLayout
+            var ratingStack = new StackLayout
             {
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 Spacing = 0,
                 Margin = new Thickness(0, 15, 0, 0)
             };
-            graydSl.SetBinding(VisualElement.IsVisibleProperty, new Binding("ReservationData.IsFinishedOrCancelled"));
+            ratingStack.SetBinding(VisualElement.IsVisibleProperty, new Binding("ReservationData.IsFinishedOrCancelled"));
 
             var rateLabel = new Label
             {
@@ -165,7 +165,7 @@ namespace Talsalia.View
                 HorizontalTextAlignment = TextAlignment.Center
             };
             rateLabel.SetBinding(Label.TextProperty, new Binding("PleaseRateYourParkingText"));
-            graydSl.Children.Add(rateLabel);
+            ratingStack.Children.Add(rateLabel);
 
             var ratingControl = new RatingControl();
             ratingControl.SetBinding(RatingControl.RatingProperty, new Binding("ReservationData.RatingByDriver"));
@@ -174,44 +174,44 @@ namespace Talsalia.View
             ratingControl.SetBinding(RatingControl.RateCommandProperty, new Binding("RateCommand"));
             ratingControl.SetValue(RatingControl.StarImageProperty, ImageSource.FromFile("star_selected.png"));
             ratingControl.SetValue(RatingControl.BlankImageProperty, ImageSource.FromFile("star_outline.png"));
-            graydSl.Children.Add(ratingControl);
+            ratingStack.Children.Add(ratingControl);
 
-            graydSl.Children.Add(CreateSeparator("FormSeparator"));
-            ratingSectionSl.Children.Add(graydSl);
+            ratingStack.Children.Add(CreateSeparator("FormSeparator"));
+            ratingSectionSl.Children.Add(ratingStack);
             sl.Children.Add(ratingSectionSl);
 
             // Real parking data header
-            var headerP1sl = new StackLayout { Style = (Style)GetStaticResource("SettingsBlockHeaderStyle") };
-            var headerP1 = new Label
+            var realParkingDataHeaderStack = new StackLayout { Style = (Style)GetStaticResource("SettingsBlockHeaderStyle") };
+            var realParkingDataHeaderLabel = new Label
             {
                 Style = (Style)GetStaticResource("SettingsBlockHeaderLabelStyle"),
                 Text = TalsaliaResources.RealParkingDataLabelText
             };
-            headerP1sl.Children.Add(headerP1);
-            sl.Children.Add(headerP1sl);
+            realParkingDataHeaderStack.Children.Add(realParkingDataHeaderLabel);
+            sl.Children.Add(realParkingDataHeaderStack);
 
             sl.Children.Add(CreateSeparator("FormHeaderSeparator"));
 
             // Start / end
-            var innerGrid1 = new Grid { Padding = new Thickness(10, 5, 10, 5) };
-            innerGrid1.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(50, GridUnitType.Star) });
-            innerGrid1.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1) });
-            innerGrid1.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(50, GridUnitType.Star) });
-            innerGrid1.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            var startEndGrid = new Grid { Padding = new Thickness(10, 5, 10, 5) };
+            startEndGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(50, GridUnitType.Star) });
+            startEndGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1) });
+            startEndGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(50, GridUnitType.Star) });
+            startEndGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
 
-            innerGrid1.Children.Add(CreateDateColumn(0, TalsaliaResources.StartLabelText, "StartDateText", "StartTimeText"));
+            startEndGrid.Children.Add(CreateDateColumn(0, TalsaliaResources.StartLabelText, "StartDateText", "StartTimeText"));
 
-            var gridDivider1 = new BoxView
+            var startEndDivider = new BoxView
             {
                 WidthRequest = 0.5,
                 VerticalOptions = LayoutOptions.FillAndExpand,
                 Color = (Color)GetStaticResource("TalsaliaBorderColor")
             };
-            Grid.SetColumn(gridDivider1, 1);
-            innerGrid1.Children.Add(gridDivider1);
+            Grid.SetColumn(startEndDivider, 1);
+            startEndGrid.Children.Add(startEndDivider);
 
-            innerGrid1.Children.Add(CreateDateColumn(2, TalsaliaResources.ToLabelText, "EndDateText", "EndTimeText"));
-            sl.Children.Add(innerGrid1);
+            startEndGrid.Children.Add(CreateDateColumn(2, TalsaliaResources.ToLabelText, "EndDateText", "EndTimeText"));
+            sl.Children.Add(startEndGrid);
 
             sl.Children.Add(CreateSeparator("FormSeparator"));
 
