@@ -66,12 +66,11 @@ namespace Talsalia.Droid
 
         private void HandleNotification(string messageText, IDictionary<string, string> parameters)
         {
-            var context = this;
             // An empty body posts nothing. The title is always the fixed push header text. The
             // category is the event code that may refresh the open screen.
             if (!string.IsNullOrEmpty(messageText))
             {
-                CreateNotification(context, TalsaliaResources.TalsaliaPushMessageHeaderText, messageText, parameters);
+                CreateNotification(this, TalsaliaResources.TalsaliaPushMessageHeaderText, messageText, parameters);
 
                 if (parameters != null && parameters.TryGetValue(PushNotificationParameters.ACTION_PARAM_CATEGORY, out var eventCode))
                 {

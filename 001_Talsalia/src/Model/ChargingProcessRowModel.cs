@@ -72,9 +72,7 @@ namespace Talsalia.Model
         {
             get
             {
-                var retVal = string.Empty;
-                retVal = TalsaliaResources.ChargingProcessLabelText;
-                return retVal;
+                return TalsaliaResources.ChargingProcessLabelText;
             }
         }
 

@@ -42,7 +42,6 @@ namespace Talsalia.Service
           })
           {
             HttpResponseMessage response = await httpClient.GetAsync(requestUri);
-            HttpStatusCode responseStatus = response.StatusCode;
             
             // Only 200 is parsed. A 503 or any other status returns null, the same as an
             // unsupported platform, and nothing is thrown.

@@ -83,16 +83,16 @@ namespace Talsalia.Service.Dto
         public List<ParkingLotChargerInfoDto> Chargers { get; set; }
 
         /// <summary>
-        /// True when any available service has id 1. False when the list is null or empty.
+        /// True when any available service is the electric charger. False when the list is null or empty.
         /// </summary>
         public bool HasElectricCharger =>
-            AvailableServices != null && AvailableServices.Any(s => s.ServiceId == 1);
+            AvailableServices != null && AvailableServices.Any(s => s.ServiceId == TalsaliaServices.ELECTRIC_CHARGER);
 
         /// <summary>
-        /// Same test as above, with service id 2.
+        /// Same test as above, with instant parking.
         /// </summary>
         public bool HasInstantParking =>
-            AvailableServices != null && AvailableServices.Any(s => s.ServiceId == 2);
+            AvailableServices != null && AvailableServices.Any(s => s.ServiceId == TalsaliaServices.INSTANT_PARKING);
 
         [JsonProperty("ratingEnabled")]
         public bool IsRatingEnabled { get; set; }

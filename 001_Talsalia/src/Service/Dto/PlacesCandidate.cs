@@ -24,15 +24,13 @@ namespace Talsalia.Service.Dto
         /// </summary>
         public PlacesAddressModel ToAddressModel()
         {
-            var model = new PlacesAddressModel()
+            return new PlacesAddressModel()
             {
                 AddressLocation = new Position(Geometry.Location.Latitude, Geometry.Location.Longitude),
                 FormattedAddress = FormattedAddress,
                 Name = Name,
                 PlaceId = PlaceId
             };
-
-            return model;
         }
     }
 }
