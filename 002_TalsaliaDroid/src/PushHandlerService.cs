@@ -127,12 +127,16 @@ namespace Talsalia.Droid
             stackBuilder.AddParentStack(Java.Lang.Class.FromType(typeof(MainActivity)));
             stackBuilder.AddNextIntent(notificationIntent);
 
+            // A new id per notification keeps earlier ones from being replaced. The same id is
+            // placed in each action intent so the receiver can target this notification.
+            int notificationId = Settings.GetNextPushNotificationId();
+
             // From Android 12 a PendingIntent must declare mutability, so Immutable is used there.
             // Older versions use OneShot, which lets the tap intent fire only once.
             PendingIntentFlags flags = Build.VERSION.SdkInt >= BuildVersionCodes.S ? PendingIntentFlags.Immutable : PendingIntentFlags.OneShot;
-            // Request code 0 is shared by every notification, so the system can match an existing
-            // PendingIntent instead of making a new one.
-            PendingIntent pendingIntent = stackBuilder.GetPendingIntent(0, flags);
+            // The notification id is the request code, so each notification's tap gets its own
+            // PendingIntent with its own extras, and firing one leaves the others usable.
+            PendingIntent pendingIntent = stackBuilder.GetPendingIntent(notificationId, flags);
                         
             // From Android 8 a notification needs its channel to exist before it is posted, so the
             // channel is ensured first.
@@ -143,11 +147,6 @@ namespace Talsalia.Droid
             }
 
             using var builder = CreateBuilder(context, title, desc, pendingIntent);
-
-
-            // A new id per notification keeps earlier ones from being replaced. The same id is
-            // placed in each action intent so the receiver can target this notification.
-            int notificationId = Settings.GetNextPushNotificationId();            
 
 
             if (parameters != null)

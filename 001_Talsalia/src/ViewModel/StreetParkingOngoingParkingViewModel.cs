@@ -57,6 +57,7 @@ namespace Talsalia.ViewModel
         private string _ongoingNotificationDateText;
         private int _elapsedTimeTimerGeneration;
         private int _estimatedPriceTimerGeneration;
+        private bool _isRenewalSavePending;
 
         #endregion
 
@@ -73,6 +74,13 @@ namespace Talsalia.ViewModel
                     // during a request.
                     FinishParkingCommand.RaiseCanExecuteChangedOnCommand();
                     DisableOngoingNotificationCommand.RaiseCanExecuteChangedOnCommand();
+
+                    // A renewal toggled while busy is saved once the flag is released.
+                    if (!value && _isRenewalSavePending)
+                    {
+                        _isRenewalSavePending = false;
+                        SaveAutomaticRenewalAction();
+                    }
                 }
             }
         }
@@ -164,8 +172,8 @@ namespace Talsalia.ViewModel
                 {
                     // Turning renewal off also clears the next-day flag. That inner setter starts
                     // a save first, which sets IsBusy before its first await, so the outer save
-                    // call returns early. The single request still sends false for both flags,
-                    // because both fields are already updated.
+                    // waits for it and sends the same values again. Both requests send false for
+                    // both flags, because both fields are already updated.
                     if (!value)
                     {
                         IsAutomaticRenewalNextDay = false;
@@ -424,10 +432,12 @@ namespace Talsalia.ViewModel
                 "StreetParkingOngoingParking.SaveAutomaticRenewal"
             );
 
-            // While another operation holds IsBusy, a toggle changes only the local value and
-            // sends nothing to the server.
+            // While another operation holds IsBusy, the save waits until the flag is released.
             if (IsBusy)
+            {
+                _isRenewalSavePending = true;
                 return;
+            }
 
             try
             {
